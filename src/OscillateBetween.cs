@@ -1,0 +1,31 @@
+using System;
+using UnityEngine;
+
+public class OscillateBetween : MonoBehaviour {
+
+	Vector3 start;
+	public Vector3 target;
+	public float seconds;
+	private float maxSeconds;
+
+	// Use this for initialization
+	void Start () {
+		start = transform.localPosition;
+		maxSeconds = seconds;
+		// Random start phase so several instances do not move in sync.
+		seconds = Random.value * maxSeconds;
+	}
+	
+	// Update is called once per frame
+	void Update () {
+		seconds += Time.deltaTime;
+		// f swings between 0 and 1 and back over two maxSeconds, since the sine argument only
+		// reaches PI before wrapping.
+		float f = 0.5f + Mathf.Sin(Mathf.PI * (seconds / maxSeconds)) * 0.5f;
+		Vector3 p = Vector3.Lerp(target, start, f);
+		transform.localPosition = p;
+		if(seconds >= maxSeconds) {
+			seconds -= maxSeconds;
+		}
+	}
+}

@@ -1,0 +1,11 @@
+using System;
+
+public enum Version
+{
+	/// <summary>
+	/// Full is 0, so a default Version value is Full.
+	/// </summary>
+	Full,
+	FreeNormal,
+	FreeDesura
+}
