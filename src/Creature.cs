@@ -414,11 +414,11 @@ public class Creature : MonoBehaviour {
 
 		for (int d = 0; d < 4; d ++) {
 			Tile t = parentTile.neighbours[d];
-			// Scans up to |Perception| tiles straight out in each of the four directions; at each
+			// Scans up to |Awareness| tiles straight out in each of the four directions; at each
 			// step it also scans sideways, so the covered area narrows to a diamond. With
-			// Perception 3, the first tile out checks 1 tile to each side, the second checks 0 and
+			// Awareness 3, the first tile out checks 1 tile to each side, the second checks 0 and
 			// the third checks 0.
-			for (int range = Mathf.Abs(skills[(int)Skill.Perception]) - 1; range >= 0; range --) {
+			for (int range = Mathf.Abs(skills[(int)Skill.Awareness]) - 1; range >= 0; range --) {
 				if (t == null) {
 					break;
 				}
@@ -480,7 +480,7 @@ public class Creature : MonoBehaviour {
 	/// Returns null even when a message was created. It also does nothing when the creature has no
 	/// tile, while the three-argument version does not check for that.
 	/// </summary>
-	public ShortMessage Message(string message, int badness) {
+	public ShortMessage Message(string message, int badness = 0) {
 		if (parentTile == null) {
 			return null;
 		}
@@ -507,13 +507,13 @@ public class Creature : MonoBehaviour {
 			this.GetComponentInChildren<Renderer>().material.SetColor("_RimColor", Color.red);
 		} else {
 			this.GetComponentInChildren<Renderer>().material.SetColor("_RimColor", Color.white);
-			// Non-player creatures that become friendly get fixed Perception, Wisdom and Magic
-			// Resistance values and +20 Luck. Each such call adds the Luck again.
+			// Non-player creatures that become friendly get fixed Awareness, Int and Block
+			// values and +20 Dodge. Each such call adds the Dodge again.
 			if (!this.saveData.isControlledByPlayer) {
-				this.skills[(int)Skill.Luck] += 20;
-				this.skills[(int)Skill.Perception] = 3;
-				this.skills[(int)Skill.Wisdom] = 2;
-				this.skills[(int)Skill.MagicResistance] = 2;
+				this.skills[(int)Skill.Dodge] += 20;
+				this.skills[(int)Skill.Awareness] = 3;
+				this.skills[(int)Skill.Int] = 2;
+				this.skills[(int)Skill.Block] = 2;
 			}
 		}
 		this.saveData.hostile = hostile;

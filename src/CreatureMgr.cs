@@ -302,9 +302,9 @@ public class CreatureMgr : MonoBehaviour {
 					}
 					
 					currentPathIndex++;
-					// A path with k tiles allows k-1 moves, and Movement limits the moves. With
-					// Movement 3 the creature visits indices 1 to 3 at most.
-					if (currentPathIndex >= this.currentPath.Length || currentPathIndex >= (c.skills[(int)SkillType.Movement] + 1)) {
+					// A path with k tiles allows k-1 moves, and Speed limits the moves. With
+					// Speed 3 the creature visits indices 1 to 3 at most.
+					if (currentPathIndex >= this.currentPath.Length || currentPathIndex >= (c.skills[(int)Skill.Speed] + 1)) {
 						c.walking = false;
 					}
 				}
@@ -344,9 +344,9 @@ public class CreatureMgr : MonoBehaviour {
 				c.Feed(-1, true);
 			}
 			
-			// On about 40% of turns, mana is regained by 0 up to HitDamage inclusive.
+			// On about 40% of turns, mana is regained by 0 up to Str inclusive.
 			if (UnityEngine.Random.value > 0.6f) {
-				c.ChangeMana(UnityEngine.Random.Range(0, c.skills[(int)SkillType.HitDamage] + 1));
+				c.ChangeMana(UnityEngine.Random.Range(0, c.skills[(int)Skill.Str] + 1));
 			}
 
 			// Counters are decremented every turn down to -1. The call at counter 0 removes the
@@ -542,7 +542,7 @@ public class CreatureMgr : MonoBehaviour {
 			this.HidePath();
 		}
 		else {
-			this.SetPath(c.parentTile, this.focusedTile, c.skills[(int)SkillType.Movement], this.focusedCreature != null || this.focusedDecoration != null, c.template.flying, false);
+			this.SetPath(c.parentTile, this.focusedTile, c.skills[(int)Skill.Speed], this.focusedCreature != null || this.focusedDecoration != null, c.template.flying, false);
 			this.lineOfSight.SetPosition(0, Vector3.zero);
 			this.lineOfSight.SetPosition(1, Vector3.zero);
 		}
@@ -684,7 +684,7 @@ public class CreatureMgr : MonoBehaviour {
 			this.focusedTile = this.focusedCreature.parentTile;
 			c.walking = true;
 			c.aggressive = true;
-			this.SetPath(c.parentTile, this.focusedTile, c.skills[(int)SkillType.Movement], true, c.template.flying, false);
+			this.SetPath(c.parentTile, this.focusedTile, c.skills[(int)Skill.Speed], true, c.template.flying, false);
 		}
 		c.acting = false;
 	}

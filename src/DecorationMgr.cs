@@ -111,9 +111,9 @@ public class DecorationMgr : MonoBehaviour {
 
     void ReloadDecoration(int n, Tile t, GameSaveDataUsableDecoration saveData) {
         GameObject d = CreateDecoration(n, t);
-        // Only non-Generic, non-Torch types get a UsableDecoration. This test must match the one
+        // Only non-Unusable, non-Torch types get a UsableDecoration. This test must match the one
         // in CreateDecoration, or GetComponent returns null.
-        if (decorationTemplates[n].type != DecorationType.Generic && decorationTemplates[n].type != DecorationType.Torch) {
+        if (decorationTemplates[n].type != DecorationType.Unusable && decorationTemplates[n].type != DecorationType.Torch) {
             UsableDecoration ud = d.GetComponent<UsableDecoration>();
             ud.saveData = saveData;
         }
@@ -137,7 +137,7 @@ public class DecorationMgr : MonoBehaviour {
         // wall.
         int randomRotationMultiplier = UnityEngine.Random.Range(0, 4);
 
-        if (dt.type != DecorationType.Generic && dt.type != DecorationType.Torch) {
+        if (dt.type != DecorationType.Unusable && dt.type != DecorationType.Torch) {
             // We need to add UsableDecoration only for a selected group of decorations that can be "used" (we set wasUsed state):
             UsableDecoration ud = d.AddComponent<UsableDecoration>();
             ud.template = dt;
@@ -186,7 +186,7 @@ public class DecorationMgr : MonoBehaviour {
     }
 
     /// <summary>
-    /// Clears the saved lists, but only usable decorations are destroyed here. Generic decorations
+    /// Clears the saved lists, but only usable decorations are destroyed here. Unusable decorations
     /// and torches are not tracked in usableDecos.
     /// </summary>
     public void DestroyAllDecorations() {
@@ -274,7 +274,7 @@ public class DecorationMgr : MonoBehaviour {
                 GameMgr.i.StopMusic();
                 GUIMgr.i.gameWon = 1;
                 GUIMgr.i.Enable(true);
-                if (GameMgr.i.version != GameBuildVersion.Standalone) {
+                if (GameMgr.i.version != Version.Full) {
                     GameMgr.i.ResetEverything();
                 }
                 break;

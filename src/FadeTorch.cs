@@ -25,7 +25,7 @@ public class FadeTorch : MonoBehaviour {
 		startRange = l.range;
 		// Random offset in [-speedRandomness/2, +speedRandomness/2) so several torches drift out
 		// of phase; e.g. 0.2 gives speed 0.4 to 0.6.
-		speed += Random.value * speedRandomness - speedRandomness * 0.5f;
+		speed += UnityEngine.Random.value * speedRandomness - speedRandomness * 0.5f;
 	}
 
 	void Update () {

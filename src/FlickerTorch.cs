@@ -27,16 +27,16 @@ public class FlickerTorch : MonoBehaviour {
 		// Each change holds for a random time between timerMin and timerMax instead of changing
 		// every frame.
 		if(timer <= Time.time) {
-			timer = Time.time + Random.value * (timerMax - timerMin) + timerMin;
+			timer = Time.time + UnityEngine.Random.value * (timerMax - timerMin) + timerMin;
 
-			// Offsets are centred: Random.value*factor minus half the factor spans [-factor/2,
+			// Offsets are centred: UnityEngine.Random.value*factor minus half the factor spans [-factor/2,
 			// +factor/2].
 			float f = factorColor * 0.5f;
-			l.color = new Color(Mathf.Clamp01(startColor.r + Random.value * factorColor - f), Mathf.Clamp01(startColor.g + Random.value * factorColor - f), Mathf.Clamp01(startColor.b + Random.value * factorColor - f), 1f);
+			l.color = new Color(Mathf.Clamp01(startColor.r + UnityEngine.Random.value * factorColor - f), Mathf.Clamp01(startColor.g + UnityEngine.Random.value * factorColor - f), Mathf.Clamp01(startColor.b + UnityEngine.Random.value * factorColor - f), 1f);
 
 			f = factorRange * 0.5f;
-			l.intensity = startIntensity + Random.value * factorRange - f;
-			l.range = startRange + Random.value * factorRange - f;
+			l.intensity = startIntensity + UnityEngine.Random.value * factorRange - f;
+			l.range = startRange + UnityEngine.Random.value * factorRange - f;
 		}
 	}
 }

@@ -130,8 +130,8 @@ public class GameMgr : MonoBehaviour
 		// SaveData
 		gameSave = new GameSave();
 
-		// Outside the demo, track 1 is the default. LoadOptions in Start overrides it.
-		if(version != Version.DEMO)
+		// A free version has only track 1, so that is its default. LoadOptions in Start overrides it.
+		if(version != Version.Full)
 		{
 			musicChosen = 1;	// track 1 is standard!
 		}
@@ -215,11 +215,11 @@ public class GameMgr : MonoBehaviour
 			// musicChosen 0 means a random track. Otherwise it is 1-based.
 			choose = (musicChosen == 0) ? UnityEngine.Random.Range(0, songs.Length) : musicChosen - 1;
 			
-			// Outside the demo version the first song is always used, whatever was chosen. The
+			// A free version always plays the first song, whatever was chosen. The
 			// volume below uses the same index, so songsVolume must be at least as long as songs.
-			musicAudioSource.clip = songs[((i.version != Version.DEMO) ? 0 : choose)];
+			musicAudioSource.clip = songs[((i.version != Version.Full) ? 0 : choose)];
 			musicAudioSource.Play();
-			iTween.AudioTo(musicAudioSource.gameObject, iTween.Hash("volume", songsVolume[((i.version != Version.DEMO) ? 0 : choose)], "time", 1.0f));
+			iTween.AudioTo(musicAudioSource.gameObject, iTween.Hash("volume", songsVolume[((i.version != Version.Full) ? 0 : choose)], "time", 1.0f));
 		}
 
 		musicActive = true;
@@ -1332,7 +1332,7 @@ public class GameMgr : MonoBehaviour
 	public void LoadOptions() {
 		// Missing trailing fields fall back to the defaults below, so older three-field strings
 		// still load. int.Parse throws on a non-numeric field.
-		string data = PlayerPrefs.GetString("options", (version != Version.DEMO) ? "1 1 0" : "1 0 0");	// music active by default -  music 1 is standard!
+		string data = PlayerPrefs.GetString("options", (version != Version.Full) ? "1 1 0" : "1 0 0");	// music active by default - song 1 in a free version, random in the full one
 		string[] split = data.Split(Helpers.spaceSplitter);
 		int i = 0;
 		musicActive = (split.Length >= 1) ? (split[i++] == "1") : true;	// music active by default

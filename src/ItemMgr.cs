@@ -143,7 +143,7 @@ public class ItemMgr : MonoBehaviour {
       if(i.template.bonusMalus != 0) i.bonusMalus = i.template.bonusMalus > 0 ? Random.Range(level, i.template.bonusMalus*level) : -Random.Range(level, -i.template.bonusMalus*level);
       // These effects do not scale with level, so level 1 lets the name appear at low
       // intelligence.
-      if(i.template.magicEffect == MagicEffect.Nothing || i.template.magicEffect == MagicEffect.CardRotate) i.level = 1;
+      if(i.template.magicEffect == MagicEffect.ChangeSkill || i.template.magicEffect == MagicEffect.CardRotate) i.level = 1;
     }
     items.Add(i);
     return i;

@@ -13,7 +13,7 @@ public class OscillateBetween : MonoBehaviour {
 		start = transform.localPosition;
 		maxSeconds = seconds;
 		// Random start phase so several instances do not move in sync.
-		seconds = Random.value * maxSeconds;
+		seconds = UnityEngine.Random.value * maxSeconds;
 	}
 	
 	// Update is called once per frame

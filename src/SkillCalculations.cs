@@ -9,7 +9,7 @@ public class SkillCalculations {
     if(c.currentWeapon != null){
       if(c.currentWeapon.template.weaponType == WeaponType.DeadlyTouch) return 999;
       hitChance += c.currentWeapon.bonusMalus;
-      hitChance += c.currentWeapon.template.weaponType == WeaponType.Sharp ? c.skills[5] : 0;
+      hitChance += c.currentWeapon.template.weaponType == WeaponType.Blade ? c.skills[5] : 0;
       hitChance += c.currentWeapon.template.weaponType == WeaponType.Blunt ? c.skills[6] : 0;
       hitChance += c.currentWeapon.template.weaponType == WeaponType.Bow ? c.skills[7] : 0;
     }
@@ -28,7 +28,7 @@ public class SkillCalculations {
     if(a.currentWeapon != null){
       if(a.currentWeapon.template.weaponType == WeaponType.DeadlyTouch && ManaNeed(a.currentWeapon) <= a.saveData.mana) return true;
       aHitChance += a.currentWeapon.bonusMalus;
-      aHitChance += a.currentWeapon.template.weaponType == WeaponType.Sharp ? a.skills[5] : 0;
+      aHitChance += a.currentWeapon.template.weaponType == WeaponType.Blade ? a.skills[5] : 0;
       aHitChance += a.currentWeapon.template.weaponType == WeaponType.Blunt ? a.skills[6] : 0;
       aHitChance += a.currentWeapon.template.weaponType == WeaponType.Bow ? a.skills[7] : 0;
       if(a.currentWeapon.template.weaponType == WeaponType.Bow || a.currentWeapon.template.weaponType == WeaponType.MagicMissile)
@@ -53,7 +53,7 @@ public class SkillCalculations {
       // Spell weapons deal their weapon power only, with no skill bonus.
       if(c.currentWeapon.template.weaponType == WeaponType.DeadlyTouch || c.currentWeapon.template.weaponType == WeaponType.MagicMissile) return c.WeaponPower();
       hitAmount += c.skills[0];
-      hitAmount += c.currentWeapon.template.weaponType != WeaponType.Sharp ? 0 : c.skills[0] + (c.skills[5] / 2);
+      hitAmount += c.currentWeapon.template.weaponType != WeaponType.Blade ? 0 : c.skills[0] + (c.skills[5] / 2);
       hitAmount += c.currentWeapon.template.weaponType != WeaponType.Blunt ? 0 : c.skills[0] + (c.skills[6] / 2);
       hitAmount += c.currentWeapon.template.weaponType != WeaponType.Bow ? 0 : c.skills[1] + (c.skills[7] / 2);
     }else hitAmount += c.skills[0];
@@ -80,7 +80,7 @@ public class SkillCalculations {
         else hitAmount = a.skills[0];
       }else{
         hitAmount += a.skills[0];
-        hitAmount += a.currentWeapon.template.weaponType != WeaponType.Sharp ? 0 : a.skills[0] + (a.skills[5] / 2);
+        hitAmount += a.currentWeapon.template.weaponType != WeaponType.Blade ? 0 : a.skills[0] + (a.skills[5] / 2);
         hitAmount += a.currentWeapon.template.weaponType != WeaponType.Blunt ? 0 : a.skills[0] + (a.skills[6] / 2);
         hitAmount += a.currentWeapon.template.weaponType != WeaponType.Bow ? 0 : a.skills[1] + (a.skills[7] / 2);
         if(a.currentWeapon.template.weaponType == WeaponType.Bow)

@@ -635,9 +635,9 @@ class Helpers {
                 if(nt == B && lastMayBeOccupied) {
                     // ok
                 } else {
-                    // Walkers may only step on Floor tiles. Fliers may use any type except Lava.
+                    // Walkers may only step on Floor tiles. Fliers may use any type except Wall.
                     // Both skip occupied tiles and missing neighbours.
-                    if(nt == null || (!flying && nt.type != TileType.Floor) || (flying && nt.type == TileType.Lava) || nt.IsOccupied()) {
+                    if(nt == null || (!flying && nt.type != TileType.Floor) || (flying && nt.type == TileType.Wall) || nt.IsOccupied()) {
                         continue;
                     }
                 }

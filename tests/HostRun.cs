@@ -1,0 +1,39 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>Runs the host program as its users do: typed lines in, what it prints out.</summary>
+public static class HostRun
+{
+	public static string Run(string commands, string options = "--seed 2", string prefsFile = null)
+	{
+		string prefs = prefsFile ?? Path.Combine(Path.GetTempPath(), "prefs-" + Guid.NewGuid() + ".txt");
+		ProcessStartInfo info = new ProcessStartInfo("dotnet", "\"" + Path.Combine(AppContext.BaseDirectory, "host.dll") + "\" " + options) {
+			RedirectStandardInput = true,
+			RedirectStandardOutput = true,
+			UseShellExecute = false,
+		};
+		info.Environment["PLAYERPREFS_FILE"] = prefs;
+		using (Process p = Process.Start(info)) {
+			p.StandardInput.Write(commands.Replace("; ", "\n") + "\n");
+			p.StandardInput.Close();
+			string output = p.StandardOutput.ReadToEnd();
+			p.WaitForExit();
+			if (prefsFile == null) File.Delete(prefs);
+			Assert.DoesNotContain("[exception]", output);
+			return output;
+		}
+	}
+
+	/// <summary>What the host printed after the last line that starts with the given command.</summary>
+	public static string After(string output, string command)
+	{
+		int at = output.LastIndexOf("> " + command, StringComparison.Ordinal);
+		return at < 0 ? string.Empty : output.Substring(at);
+	}
+
+	public const string NewGame = "wait 2; click Start New Adventure; wait 1; click S T A R T   G A M E; wait 5";
+}
