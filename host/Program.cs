@@ -123,7 +123,10 @@ public static class Program
 				seen = true;
 			}
 		}
-		if (!seen) Console.WriteLine("tile " + x + " " + y + " is hidden behind the walls");
+		if (!seen) {
+			Console.WriteLine("tile " + x + " " + y + " is hidden behind the walls");
+			return;
+		}
 		if (chosen.z <= 0f || chosen.x < 0f || chosen.y < 0f || chosen.x >= Screen.width || chosen.y >= Screen.height) {
 			Console.WriteLine("tile " + x + " " + y + " is off screen");
 			return;

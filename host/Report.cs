@@ -12,6 +12,8 @@ public static class Report
 
 	static string Point(Vector3 s) { return "(" + (int)Math.Round(s.x) + ", " + (int)Math.Round(s.y) + ")"; }
 
+	static string Exact(Vector3 v) { return "(" + v.x.ToString("0.00") + ", " + v.y.ToString("0.00") + ", " + v.z.ToString("0.00") + ")"; }
+
 	static bool OnScreen(Vector3 s) { return s.z > 0f && s.x >= 0f && s.y >= 0f && s.x < UnityEngine.Screen.width && s.y < UnityEngine.Screen.height; }
 
 	static string At(Tile t) { return " tile " + t.absPosition.x + " " + t.absPosition.y; }
@@ -95,10 +97,10 @@ public static class Report
 		}
 		foreach (Arrow a in Engine.FindAll<Arrow>()) {
 			Vector3 s = cam.WorldToScreenPoint(a.transform.position);
-			if (a.gameObject.activeInHierarchy && OnScreen(s)) Console.WriteLine("  arrow " + a.transform.parent.name + " at " + Point(s) + " " + a.transform.position);
+			if (a.gameObject.activeInHierarchy && OnScreen(s)) Console.WriteLine("  arrow " + a.transform.parent.name + " at " + Point(s) + " " + Exact(a.transform.position));
 		}
 		foreach (Fire f in Engine.FindAll<Fire>()) {
-			Console.WriteLine("  projectile " + f.name + " at " + Point(cam.WorldToScreenPoint(f.transform.position)) + " " + f.transform.position);
+			Console.WriteLine("  projectile " + f.name + " at " + Point(cam.WorldToScreenPoint(f.transform.position)) + " " + Exact(f.transform.position));
 		}
 		LineRenderer line = CreatureMgr.i.lineOfSight;
 		if (line.GetPosition(0) != Vector3.zero || line.GetPosition(1) != Vector3.zero) {
