@@ -136,7 +136,7 @@ public static class Report
 			Console.WriteLine(row);
 		}
 		foreach (Card c in CardMgr.i.cards.Values) {
-			Console.WriteLine("  card " + c.position.x + " " + c.position.y + " template " + CardMgr.i.cardTemplates.IndexOf(c.template) + " rotation " + c.rotation);
+			Console.WriteLine("  card " + c.position.x + " " + c.position.y + " template " + CardMgr.i.cardTemplates.IndexOf(c.template) + " rotation " + c.rotation + " height " + c.transform.position.y.ToString("0.00"));
 		}
 		foreach (Creature c in CreatureMgr.i.creatures) Console.WriteLine("  " + Describe(c) + At(c.parentTile));
 		foreach (KeyValuePair<Tile, GameObject> d in decorations) Console.WriteLine("  decoration " + Describe(d.Value) + At(d.Key));
