@@ -94,9 +94,6 @@ namespace UnityEngine
 			File.WriteAllText(FilePath, b.ToString());
 		}
 
-		/// <summary>Forgets what was read, so the next call reads the file again.</summary>
-		public static void Reload() { values = null; }
-
 		public static string GetString(string key, string defaultValue)
 		{
 			string v;

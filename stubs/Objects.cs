@@ -75,7 +75,7 @@ namespace UnityEngine
 		}
 
 		public Transform transform { get { return ownTransform; } }
-		public bool activeSelf { get { return active; } }
+		internal bool activeSelf { get { return active; } }
 		public bool activeInHierarchy { get { return active && (ownTransform.parent == null || ownTransform.parent.gameObject.activeInHierarchy); } }
 
 		/// <summary>Awake runs for behaviours of objects that become active for the first time.</summary>
@@ -108,7 +108,7 @@ namespace UnityEngine
 			return default(T);
 		}
 
-		public T[] GetComponents<T>()
+		internal T[] GetComponents<T>()
 		{
 			List<T> found = new List<T>();
 			foreach (Component c in components) {
@@ -178,7 +178,7 @@ namespace UnityEngine
 		Vector3 scale = Vector3.one;
 
 		public Vector3 localPosition { get { return localPos; } set { localPos = value; } }
-		public Quaternion localRotation { get { return localRot; } set { localRot = value; } }
+		internal Quaternion localRotation { get { return localRot; } set { localRot = value; } }
 		public Vector3 localScale { get { return scale; } set { scale = value; } }
 
 		/// <summary>Setting the parent keeps the world position and rotation.</summary>
@@ -197,7 +197,7 @@ namespace UnityEngine
 			}
 		}
 
-		public Vector3 lossyScale { get { return parentTransform == null ? scale : Vector3.Scale(parentTransform.lossyScale, scale); } }
+		internal Vector3 lossyScale { get { return parentTransform == null ? scale : Vector3.Scale(parentTransform.lossyScale, scale); } }
 
 		public Vector3 position
 		{
@@ -220,9 +220,9 @@ namespace UnityEngine
 		public int childCount { get { return children.Count; } }
 		public Transform GetChild(int i) { return children[i]; }
 
-		public Vector3 TransformPoint(Vector3 p) { return position + rotation * Vector3.Scale(lossyScale, p); }
+		internal Vector3 TransformPoint(Vector3 p) { return position + rotation * Vector3.Scale(lossyScale, p); }
 
-		public Vector3 InverseTransformPoint(Vector3 p)
+		internal Vector3 InverseTransformPoint(Vector3 p)
 		{
 			Vector3 v = Quaternion.Inverse(rotation) * (p - position);
 			Vector3 s = lossyScale;

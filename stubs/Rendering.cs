@@ -13,7 +13,7 @@ namespace UnityEngine
 		public Vector3[] normals = new Vector3[0];
 		Bounds meshBounds;
 
-		public Bounds bounds { get { return meshBounds; } }
+		internal Bounds bounds { get { return meshBounds; } }
 
 		public void RecalculateBounds()
 		{
@@ -82,12 +82,6 @@ namespace UnityEngine
 		}
 
 		public void SetColor(string propertyName, Color c) { colors[propertyName] = c; }
-
-		public Color GetColor(string propertyName)
-		{
-			Color c;
-			return colors.TryGetValue(propertyName, out c) ? c : Color.black;
-		}
 	}
 
 	public class Renderer : Component
@@ -116,16 +110,18 @@ namespace UnityEngine
 			}
 		}
 
-		/// <summary>The world box of the mesh on the same object, or a point at its position.</summary>
+		/// <summary>The world box of the mesh on the same object (its RecalculateBounds box), or a point at its position.</summary>
 		public Bounds bounds
 		{
 			get
 			{
 				MeshFilter mf = GetComponent<MeshFilter>();
-				if (mf == null || mf.sharedMesh == null || mf.sharedMesh.vertices.Length == 0) return new Bounds(transform.position, Vector3.zero);
+				if (mf == null || mf.sharedMesh == null) return new Bounds(transform.position, Vector3.zero);
+				Bounds local = mf.sharedMesh.bounds;
 				Vector3 min = new Vector3(float.MaxValue, float.MaxValue, float.MaxValue), max = -min;
-				foreach (Vector3 v in mf.sharedMesh.vertices) {
-					Vector3 w = transform.TransformPoint(v);
+				for (int i = 0; i < 8; i++) {
+					Vector3 corner = local.center + Vector3.Scale(local.size * 0.5f, new Vector3((i & 1) == 0 ? -1f : 1f, (i & 2) == 0 ? -1f : 1f, (i & 4) == 0 ? -1f : 1f));
+					Vector3 w = transform.TransformPoint(corner);
 					min = new Vector3(Math.Min(min.x, w.x), Math.Min(min.y, w.y), Math.Min(min.z, w.z));
 					max = new Vector3(Math.Max(max.x, w.x), Math.Max(max.y, w.y), Math.Max(max.z, w.z));
 				}
@@ -197,7 +193,7 @@ namespace UnityEngine
 	public class Camera : Behaviour
 	{
 		public Color backgroundColor;
-		public float fieldOfView = 60f;
+		const float fieldOfView = 60f;
 
 		public static Camera main { get { return Engine.cameras.Count > 0 ? Engine.cameras[0] : null; } }
 
