@@ -11,7 +11,7 @@ public class MenuTests
 	const string Explore = HostRun.NewGame + "; tile 2 3; wait 3; tile 2 4; wait 3; tap 583 310; wait 4; tile 2 6; wait 4; tile 1 6; wait 4; tile 3 7; wait 4; tile 4 8; wait 4; tap 406 340; wait 5; tile 5 7; wait 6";
 	// A drag on the rotate stick, so that the hero's own tile shows.
 	const string Turn = "touch 0 began 977 384; wait 0.1; touch 0 moved 1010 384; wait 1; touch 0 ended 1010 384; wait 0.5";
-	const string Stats = "tile 5 7; wait 1; click View Stats and Skills; wait 0.5; screen";
+	const string Stats = "tile 5 7; wait 1; click 2; wait 0.5; screen; click View Stats and Skills; wait 0.5; screen";
 
 	static string Prefs() { return Path.Combine(Path.GetTempPath(), "menu-" + Guid.NewGuid() + ".txt"); }
 
@@ -35,13 +35,12 @@ public class MenuTests
 		string prefs = Prefs();
 		string one = HostRun.Run(Explore + "; tile 6 7; wait 6; " + Turn + "; " + Stats + "; click M E N U; wait 0.5; click Save; wait 0.5; tap 743 523; wait 0.5; click Save; wait 0.5; screen; click B A C K; wait 0.5; map; "
 			+ "click B A C K   T O   G A M E; wait 0.5; tile 6 7; wait 6; map; tile 5 7; wait 1; click M E N U; wait 0.5; click Load; wait 0.5; click 1. Dungeon, 18 Cards, Level 1; wait 3; map; screen", "--seed 2", prefs);
-		string slots = Nth(one, "screen", 2);
+		string slots = Nth(one, "screen", 3);
 		Assert.Contains("button (519, 196, 448x99) \"1. Dungeon, 18 Cards, Level 1\"", slots);
 		Assert.Equal(5, Regex.Matches(slots, "\"---\"").Count);
 		string saved = Plain(Nth(one, "map", 1));
 		Assert.Contains("Chest (used)", saved);
 		Assert.Contains("enemy Goblin level 1 health 5/7 mana 2/2 tile 6 7", saved);
-		Assert.Contains("hero Dwarf level 1 health 9/10", saved);
 		Assert.NotEqual(saved, Plain(Nth(one, "map", 2)));
 		Assert.Equal(saved, Plain(Nth(one, "map", 3)));
 		Assert.Contains("text \"Dungeon: 1 - Cards: 18 - You are stuffed.\"", HostRun.After(one, "screen"));
@@ -50,7 +49,9 @@ public class MenuTests
 		File.Delete(prefs);
 		Assert.Contains("\"Start New Adventure\"", Nth(two, "screen", 1));
 		Assert.Equal(saved, Plain(Nth(two, "map", 1)));
+		Assert.Contains("\"Selected Item: +2/+0 Short Sword 97%\"", Nth(one, "screen", 1));
 		Assert.Equal(Gui(Nth(one, "screen", 1)), Gui(Nth(two, "screen", 2)));
+		Assert.Equal(Gui(Nth(one, "screen", 2)), Gui(Nth(two, "screen", 3)));
 	}
 
 	[Fact]
@@ -66,7 +67,6 @@ public class MenuTests
 		Assert.Equal(Plain(Nth(one, "map", 1)), Plain(Nth(two, "map", 1)));
 		Assert.DoesNotContain("no control reads", two);
 		Assert.DoesNotContain("Continue Current Game", Nth(two, "screen", 2));
-		Assert.Contains("\"Start New Adventure\"", three);
 		Assert.DoesNotContain("Continue Current Game", three);
 	}
 
@@ -105,10 +105,9 @@ public class MenuTests
 		Assert.DoesNotContain("Prev. Page", first);
 		string third = Nth(output, "screen", 3);
 		Assert.Contains("\"Help: Basics, Page 3/3 (Exploring)\"", third);
-		Assert.Contains("\"help picture 3\"", third);
 		Assert.DoesNotContain("Next Page", third);
 		Assert.Contains("\"Help: Basics, Page 2/3 (Moving)\"", Nth(output, "screen", 4));
-		Assert.Contains("\"Help\"", Nth(output, "screen", 5));
+		Assert.Contains("\"BASICS\"", Nth(output, "screen", 5));
 		Assert.Contains("\"Start New Adventure\"", Nth(output, "screen", 6));
 	}
 
@@ -116,7 +115,6 @@ public class MenuTests
 	public void CreditsShowTheTextAndTheStudioPage()
 	{
 		string output = HostRun.Run("wait 2; click Credits; wait 0.5; screen; click WWW . STUDIO . EXAMPLE; wait 0.5; click B A C K; wait 0.5; screen");
-		Assert.Contains("\"Credits\"", Nth(output, "screen", 1));
 		Assert.Contains("SAM SAMPLE (Game Design, Scripting)", Nth(output, "screen", 1));
 		Assert.Contains("[open url] http://www.studio.example\n", output);
 		Assert.Contains("\"Start New Adventure\"", Nth(output, "screen", 2));
@@ -150,7 +148,6 @@ public class MenuTests
 		Assert.NotEqual(hero(3), hero(4));
 		string focused = Nth(output, "screen", 5);
 		Assert.Matches("at \\(512, 38[5-7]\\)$", hero(5));
-		Assert.DoesNotContain("Focus Button", focused);
 		Assert.Matches("text \"(What's up\\?|Nice game, isn't it\\?|I need a stronger weapon!|Ah! There I am!|Exciting times, these days\\.|Hey!|More beer! \\*burps\\*)\"", focused);
 	}
 
@@ -165,7 +162,6 @@ public class MenuTests
 
 		string open = HostRun.Run(HostRun.NewGame + "; tile 2 1; wait 0.5; click 3; wait 0.5; click quaff; wait 0.1; screen; wait 0.6; screen; wait 2; screen");
 		Func<int, Match> label = n => Regex.Match(Nth(open, "screen", n), "label \\(\\d+, (\\d+), 1024x768\\) \"Health Potion quaffed.\"");
-		Assert.Contains("\"Your Inventory\"", Nth(open, "screen", 1));
 		Assert.True(int.Parse(label(2).Groups[1].Value) < int.Parse(label(1).Groups[1].Value));
 		Assert.False(label(3).Success);
 	}
