@@ -9,17 +9,14 @@ using Xunit;
 /// <summary>The rules behind saving, loading, options and help, through the game's own classes.</summary>
 public class SaveRulesTests
 {
-	static bool built;
-
 	/// <summary>The host's scene, built once in this process; each test gets empty prefs.</summary>
 	static void Setup()
 	{
 		Environment.SetEnvironmentVariable("PLAYERPREFS_FILE", Path.Combine(Path.GetTempPath(), "rules-" + Guid.NewGuid() + ".txt"));
 		PlayerPrefs.Reload();
-		if (!built) {
+		if (GameMgr.i == null) {
 			Scene.Build(global::Version.Full);
 			Engine.Step();
-			built = true;
 		}
 		GameSave.data = new GameSaveData();
 	}
@@ -151,6 +148,8 @@ public class SaveRulesTests
 	public void ReloadRebuildsLevelUpsAndItemRollsFromTheirSeeds()
 	{
 		Setup();
+		GameMgr.i.ResetEverything();
+		Engine.Step();
 		GameMgr.i.RestartGame();
 		for (int f = 0; f < 200; f++) Engine.Step();
 		Card card = CardMgr.i.cards[Position.zero];
