@@ -22,7 +22,7 @@ public class SaveRulesTests
 	}
 
 	[Fact]
-	public void SlotsSaveLoadAndDescribeGames()
+	public void SlotsSaveLoadAndDescribeGamesAndOlderSavesStillLoad()
 	{
 		Setup();
 		GameSaveData d = GameSave.data;
@@ -60,12 +60,8 @@ public class SaveRulesTests
 		Assert.Equal(31, l.items.Single().condition);
 		Assert.Equal(d.mainCharacterSkills, l.mainCharacterSkills);
 		Assert.Equal(5, l.statsSlainMonsters);
-	}
 
-	[Fact]
-	public void OlderSavesLoadWithDefaultsAndNewerOnesAreRefused()
-	{
-		Setup();
+		GameSave.data = new GameSaveData();
 		string creature = "0 0 6 0 2 -1 -1 1 0 12 14 9 80 -1 0 -1 -1 -1 -1 -1 -1 ";
 		// Version 8: no food table card, items without condition, no statistics.
 		string old = "8408 1 18 0 4500 1250 1 0 1 0 0 0 0 0 0 0 1 " + creature + "1 0 0 6 10 1 1 1 500 -1 3 2 1 1 ";
