@@ -100,8 +100,8 @@ public static class Program
 	}
 
 	/// <summary>
-	/// Taps the screen point of a dungeon tile: its centre, or the first point on its face that a
-	/// ray from the camera reaches before anything else of the level.
+	/// Taps the screen point of a dungeon tile: the first point on its face that a ray from the
+	/// camera reaches before anything else of the level, or its centre.
 	/// </summary>
 	static void TapTile(int x, int y)
 	{
@@ -123,7 +123,8 @@ public static class Program
 				seen = true;
 			}
 		}
-		if (!seen) {
+		// What stands on a tile is hit by the game's own ray, walls or not.
+		if (!seen && tile.creature == null && !tile.hasDecoration) {
 			Console.WriteLine("tile " + x + " " + y + " is hidden behind the walls");
 			return;
 		}

@@ -9,15 +9,15 @@ using Xunit;
 /// <summary>The rules behind saving, loading, options and help, through the game's own classes.</summary>
 public class SaveRulesTests
 {
-	/// <summary>The host's scene, built once in this process; each test gets empty prefs.</summary>
+	/// <summary>The host's scene, built once in this process, with prefs of its own; each test starts with no saves or options.</summary>
 	static void Setup()
 	{
-		Environment.SetEnvironmentVariable("PLAYERPREFS_FILE", Path.Combine(Path.GetTempPath(), "rules-" + Guid.NewGuid() + ".txt"));
-		PlayerPrefs.Reload();
 		if (GameMgr.i == null) {
+			Environment.SetEnvironmentVariable("PLAYERPREFS_FILE", Path.Combine(Path.GetTempPath(), "rules-" + Guid.NewGuid() + ".txt"));
 			Scene.Build(global::Version.Full);
 			Engine.Step();
 		}
+		foreach (string key in new[] { "save", "options" }.Concat(Enumerable.Range(1, 6).SelectMany(n => new[] { "save" + n, "saveDesc" + n }))) PlayerPrefs.DeleteKey(key);
 		GameSave.data = new GameSaveData();
 	}
 
