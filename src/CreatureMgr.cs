@@ -1034,7 +1034,7 @@ public class CreatureMgr : MonoBehaviour {
 		}
 		arrows.Clear();
 
-		if (c == null || !c.saveData.isControlledByPlayer || c.walking || GameSave.data.dungeonCards <= 0) {
+		if (c == null || !c.saveData.isControlledByPlayer || c.walking) {
 			return;
 		}
 		
