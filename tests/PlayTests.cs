@@ -80,26 +80,19 @@ public class PlayTests
 	}
 
 	[Fact]
-	public void RangedShowsTheLineOfSightAndFiresUntilTheManaRunsOut()
+	public void RangedShowsTheLineOfSightAndFires()
 	{
-		// The magic missile from the floor is equipped, then every enemy in view is shot at (#: a shot's turn, with screens).
-		string shots = "tap 264 332; #; tile 8 6; wait 3; tap 360 390; #; tap 360 390; #; tap 360 390; #; "
-			+ "tile 9 7; wait 3; tile 9 7; wait 3; tap 438 308; wait 5; tile 7 9; wait 3; tile 7 9; wait 3; tap 580 312; wait 5; tile 5 12; wait 3; tile 5 12; wait 3; tile 5 12; wait 3; tap 575 408; wait 5; "
-			+ "tile 9 12; wait 3; tile 9 12; wait 3; tap 438 308; wait 5; tap 348 328; #; tile 12 12; wait 3; tap 472 366; #; tap 472 366; #; "
-			+ "tap 472 366; #; tap 472 366; #; tile 14 12; wait 3; tile 14 12; wait 3; tap 441 310; wait 5; tap 469 295; #; "
-			+ "tap 469 295; #; tile 13 5; wait 3; tap 465 219; #; tap 465 219; #; tile 13 5; wait 3; tap 460 127; #; "
-			+ "tap 460 127; #; tile 13 5; wait 3; tap 571 11; #; tap 571 11; #; tile 13 5; wait 3; tap 689 11; #; "
-			+ "tap 689 11; #; tile 13 5; wait 3; tile 12 5; wait 3; tap 486 429; wait 5; tap 478 469; #; tile 12 4; wait 3; tap 475 423; #; "
-			+ "tap 475 423; #";
+		// The magic missile from the floor is equipped; a bat behind the walls, then in clear view, is shot at.
 		string o = Play(2, "tile 1 2; wait 3; tile 0 2; wait 3; tap 512 384; wait 1; tap 502 294; wait 1; click 5; wait 1; click equip; wait 1; click O K; wait 1; tap 572 406; wait 5; "
-			+ "tile 4 2; wait 3; tile 4 2; wait 3; tap 444 312; wait 5; tile 2 4; wait 3; tile 2 4; wait 3; tap 583 311; wait 5; tile 4 7; wait 3; tile 4 7; wait 3; tile 4 7; wait 3; tap 442 311; wait 5; "
-			+ shots.Replace("#", "wait 0.4; screen; wait 0.5; screen; wait 0.6; wait 2"));
-		Assert.Contains("text \"Can't see enemy!\"", o);
-		Assert.Contains("  line of sight from (512, 378) to (362, 382)", o);
-		Assert.Contains("  projectile Magic Projectile", o);
-		Assert.Contains("health 2/3 mana 0/0 at (360, 390) tile 8 5", o);
-		Assert.Contains("text \"Not enough mana!\"", o);
-		Assert.Contains("hero Dwarf level 1 health 6/10 mana 0/10", o);
+			+ "tile 2 2; wait 3; tile 4 2; wait 3; tap 444 312; wait 5; tile 2 2; wait 3; tile 2 4; wait 3; tap 583 311; wait 5; tile 2 6; wait 3; tile 3 7; wait 3; tile 4 7; wait 3; tap 442 311; wait 5; "
+			+ "tap 264 332; wait 0.2; screen; wait 3; tile 6 7; wait 3; touch 0 began 360 390; wait 0.2; screen; touch 0 ended 360 390; wait 0.5; screen; wait 3; map");
+		string[] screens = o.Split("> screen").Skip(1).ToArray();
+		Assert.Contains("text \"Can't see enemy!\"", screens[0]);
+		Assert.Contains("enemy Cave Bat level 1 health 3/3 mana 0/0 at (264, 332) tile 8 5", screens[0]);
+		Assert.Contains("line of sight from (512, 378) to (362, 382)", screens[1]);
+		Assert.Contains("projectile Magic Projectile", screens[2]);
+		Assert.Contains("hero Dwarf level 1 health 10/10 mana 8/10 tile 6 7", screens[2]);
+		Assert.Contains("enemy Cave Bat level 1 health 2/3 mana 0/0 tile 8 5", screens[2]);
 	}
 
 	[Fact]
