@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Runtime.CompilerServices;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -8,6 +9,13 @@ using Xunit;
 /// <summary>Runs the host program as its users do: typed lines in, what it prints out.</summary>
 public static class HostRun
 {
+	/// <summary>The rule tests that build the scene in this process keep their prefs in a file of their own.</summary>
+	[ModuleInitializer]
+	internal static void OwnPrefs()
+	{
+		Environment.SetEnvironmentVariable("PLAYERPREFS_FILE", Path.Combine(Path.GetTempPath(), "tests-" + Guid.NewGuid() + ".txt"));
+	}
+
 	public static string Run(string commands, string options = "--seed 2", string prefsFile = null)
 	{
 		string prefs = prefsFile ?? Path.Combine(Path.GetTempPath(), "prefs-" + Guid.NewGuid() + ".txt");

@@ -9,11 +9,10 @@ using Xunit;
 /// <summary>The rules behind saving, loading, options and help, through the game's own classes.</summary>
 public class SaveRulesTests
 {
-	/// <summary>The host's scene, built once in this process, with prefs of its own; each test starts with no saves or options.</summary>
+	/// <summary>The host's scene, built once in this process; each test starts with no saves or options.</summary>
 	static void Setup()
 	{
 		if (GameMgr.i == null) {
-			Environment.SetEnvironmentVariable("PLAYERPREFS_FILE", Path.Combine(Path.GetTempPath(), "rules-" + Guid.NewGuid() + ".txt"));
 			Scene.Build(global::Version.Full);
 			Engine.Step();
 		}
