@@ -40,7 +40,7 @@ public class Creature : MonoBehaviour {
 	}
 
 	public bool Has (ItemType type) {
-		foreach (Item item in inventory.items) {
+		foreach (Item item in inventory.items ?? new List<Item>()) {
 			if (item.template.type == type) {
 				return true;
 			}
