@@ -133,10 +133,10 @@ namespace UnityEngine
 		internal override void DestroyNow()
 		{
 			if (destroyed) return;
+			destroyed = true;
 			foreach (Transform child in ownTransform.children.ToArray()) child.gameObject.DestroyNow();
 			foreach (Component c in components.ToArray()) c.DestroyNow();
 			if (ownTransform.parent != null) ownTransform.parent.children.Remove(ownTransform);
-			destroyed = true;
 		}
 	}
 
