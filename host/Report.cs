@@ -45,7 +45,8 @@ public static class Report
 	static string Describe(Creature c)
 	{
 		string who = c.saveData.isControlledByPlayer ? "hero " : (c.saveData.hostile ? "enemy " : "friend ");
-		return who + c.name + " level " + c.saveData.level + " health " + c.saveData.health + "/" + c.skills[(int)Skill.MaxHealth] + " mana " + c.saveData.mana + "/" + c.skills[(int)Skill.MaxMana];
+		Light l = c.GetComponentInChildren<Light>();
+		return who + c.name + " level " + c.saveData.level + " health " + c.saveData.health + "/" + c.skills[(int)Skill.MaxHealth] + " mana " + c.saveData.mana + "/" + c.skills[(int)Skill.MaxMana] + (l != null ? " light intensity " + l.intensity.ToString("0.00") + " range " + l.range.ToString("0.00") : string.Empty);
 	}
 
 	static string Describe(GameObject decoration)
