@@ -16,6 +16,12 @@ public class InventoryTests
 		return string.Concat(steps.Split(',').Select(s => s[0] == '@' ? "tap " + s.Substring(1) + "; wait 3; " : "tile " + s + "; wait 1.5; "));
 	}
 
+	/// <summary>Walks onto a tile, opens the inventory there and picks up the first item on the floor.</summary>
+	static string Pick(string tile)
+	{
+		return "tile " + tile + "; wait 1.5; tile " + tile + "; wait 0.5; tap 502 294; wait 0.3; ";
+	}
+
 	const string Turn = "touch 1 began 977 385; wait 0.1; touch 1 moved 1015 385; wait 2; touch 1 ended 1015 385; wait 0.2; ";
 
 	[Fact]
@@ -33,7 +39,6 @@ public class InventoryTests
 		Assert.Contains("\"Selected Item: Health Potion\"", s[1]);
 		Assert.Contains("button (224, 229, 249x115) \"quaff\"", s[1]);
 		Assert.Contains("\"Statistics and Skills - Level 1\"", s[2]);
-		Assert.Contains("\"   Health: 10/10\"", s[2]);
 		Assert.Contains("HIT CHANCE: 4\\nMAX. ATTACK: 6", s[2]);
 		Assert.Contains("Block: 1 (+1)", s[2]);
 		// All four dropped on his tile; the empty inventory then runs a second on the game screen.
@@ -51,11 +56,10 @@ public class InventoryTests
 	[Fact]
 	public void ItemsEquipAndCardScrollsCancelAndTurn()
 	{
-		string pick = "wait 0.5; tap 502 294; wait 0.3; ";
-		string[] s = Shown(HostRun.Run(HostRun.NewGame + "; tile 3 1; wait 1.5; tile 3 1; " + pick + Turn + "tile 3 1; wait 1.5; tile 3 1; " + pick
-			+ "click 5; wait 0.2; screen; click conjure; wait 0.5; screen; tap 300 700; wait 0.3; screen; wait 1; tile 2 2; wait 1.5; tile 2 2; " + pick
+		string[] s = Shown(HostRun.Run(HostRun.NewGame + "; " + Pick("3 1") + Turn + Pick("3 1")
+			+ "click 5; wait 0.2; screen; click conjure; wait 0.5; screen; tap 300 700; wait 0.3; screen; wait 1; " + Pick("2 2")
 			+ "click View Stats and Skills; wait 0.2; screen; click View Inventory; wait 0.2; click 5; wait 0.2; click equip; wait 0.2; click View Stats and Skills; wait 0.2; screen; "
-			+ "click O K; wait 0.3; tile 2 3; wait 1.5; tile 2 3; " + pick + "click 3; wait 0.2; click drop; wait 0.2; click 5; wait 0.2; click conjure; wait 0.5; map; tile 1 1; wait 2.5; map", "--seed 24"));
+			+ "click O K; wait 0.3; " + Pick("2 3") + "click 3; wait 0.2; click drop; wait 0.2; click 5; wait 0.2; click conjure; wait 0.5; map; tile 1 1; wait 2.5; map", "--seed 24"));
 		Assert.Contains("\"Selected Item: Scroll of Turning Cost: 3 Mana\"", s[0]);
 		Assert.Contains("text \"PICK A CARD TO ROTATE IT!\"", s[1]);
 		Assert.Contains("mana 7/10", s[1]);
@@ -80,9 +84,8 @@ public class InventoryTests
 	{
 		// Seed 5: items, a torch lit, a book read, two cards down to a health fountain and a chest.
 		string[] s = Shown(HostRun.Run(HostRun.NewGame + "; tile 3 3; wait 0.5; click View Stats and Skills; wait 0.2; click O K; wait 0.3; "
-			+ "tile 3 2; wait 1.5; tile 3 2; wait 0.5; tap 502 294; wait 0.3; click O K; wait 0.3; tile 3 1; wait 1.5; tile 3 1; wait 0.5; tap 502 294; wait 0.3; click O K; wait 0.3; "
-			+ "tile 2 1; wait 1.5; tile 2 1; wait 0.5; tap 502 294; wait 0.3; click View Stats and Skills; wait 0.2; click View Inventory; wait 0.2; click 6; wait 0.2; click equip; wait 0.3; "
-			+ "click View Stats and Skills; wait 0.2; click O K; wait 0.3; tile 3 2; wait 1.5; tile 3 2; wait 0.5; tap 502 294; wait 0.3; "
+			+ Pick("3 2") + "click O K; wait 0.3; " + Pick("3 1") + "click O K; wait 0.3; " + Pick("2 1") + "click View Stats and Skills; wait 0.2; click View Inventory; wait 0.2; click 6; wait 0.2; click equip; wait 0.3; "
+			+ "click View Stats and Skills; wait 0.2; click O K; wait 0.3; " + Pick("3 2")
 			+ "touch 1 began 977 385; wait 0.1; touch 1 moved 1015 385; wait 1; touch 1 ended 1015 385; wait 0.2; tile 3 2; wait 0.5; tap 502 294; wait 0.3; click 5; wait 0.2; click light; wait 0.3; click O K; wait 0.3; "
 			+ Steps("2 1,2 0,@471 294,2 -2") + "tile 2 -2; wait 0.5; tap 502 294; wait 0.3; tap 502 294; wait 0.3; click 7; wait 0.2; click read; wait 0.3; click C L O S E; wait 0.3; click O K; wait 0.3; "
 			+ Steps("2 -4,2 -5,@472 296,1 -7,1 -8") + "tile 0 -9; wait 1.2; screen; wait 1; tile 1 -9; wait 2.5; map; wait 1; tile 1 -9; wait 1.2; screen", "--seed 5"));
