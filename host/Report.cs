@@ -47,8 +47,13 @@ public static class Report
 	static string Describe(Creature c)
 	{
 		string who = c.saveData.isControlledByPlayer ? "hero " : (c.saveData.hostile ? "enemy " : "friend ");
+		return who + c.name + " level " + c.saveData.level + " health " + c.saveData.health + "/" + c.skills[(int)Skill.MaxHealth] + " mana " + c.saveData.mana + "/" + c.skills[(int)Skill.MaxMana];
+	}
+
+	static string Lit(Creature c)
+	{
 		Light l = c.GetComponentInChildren<Light>();
-		return who + c.name + " level " + c.saveData.level + " health " + c.saveData.health + "/" + c.skills[(int)Skill.MaxHealth] + " mana " + c.saveData.mana + "/" + c.skills[(int)Skill.MaxMana] + (l != null ? " light intensity " + l.intensity.ToString("0.00") + " range " + l.range.ToString("0.00") : string.Empty);
+		return l != null ? " light intensity " + l.intensity.ToString("0.00") + " range " + l.range.ToString("0.00") : string.Empty;
 	}
 
 	static string Describe(GameObject decoration)
@@ -84,7 +89,7 @@ public static class Report
 		if (CardMgr.i.cards.Count == 0) return;
 		foreach (Creature c in CreatureMgr.i.creatures) {
 			Vector3 s = cam.WorldToScreenPoint(c.transform.position + Vector3.up * 0.45f);
-			if (OnScreen(s)) Console.WriteLine("  " + Describe(c) + " at " + Point(s) + At(c.parentTile));
+			if (OnScreen(s)) Console.WriteLine("  " + Describe(c) + " at " + Point(s) + At(c.parentTile) + Lit(c));
 		}
 		foreach (KeyValuePair<GameObject, Tile> d in Decorations()) {
 			Vector3 s = cam.WorldToScreenPoint(d.Key.transform.position + Vector3.up * 0.5f);
@@ -139,7 +144,7 @@ public static class Report
 		foreach (Card c in CardMgr.i.cards.Values) {
 			Console.WriteLine("  card " + c.position.x + " " + c.position.y + " template " + CardMgr.i.cardTemplates.IndexOf(c.template) + " rotation " + c.rotation + " height " + c.transform.position.y.ToString("0.00"));
 		}
-		foreach (Creature c in CreatureMgr.i.creatures) Console.WriteLine("  " + Describe(c) + At(c.parentTile));
+		foreach (Creature c in CreatureMgr.i.creatures) Console.WriteLine("  " + Describe(c) + At(c.parentTile) + Lit(c));
 		foreach (KeyValuePair<Tile, GameObject> d in decorations) Console.WriteLine("  decoration " + Describe(d.Value) + At(d.Key));
 		foreach (Tile t in tiles.Where(t => t.items != null)) Console.WriteLine("  items " + string.Join(", ", t.items.Select(i => i.template.name)) + At(t));
 	}

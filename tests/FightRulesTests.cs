@@ -8,9 +8,7 @@ public class FightRulesTests
 	/// <summary>The host's scene (managers, message template) after one frame, a fresh save, and no hero.</summary>
 	static void Scene()
 	{
-		global::Scene.Build(Version.Full);
-		Engine.Step();
-		GameSave.data = new GameSaveData();
+		HostRun.FreshScene();
 		GameMgr.i.mainCharacter = null;
 	}
 

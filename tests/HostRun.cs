@@ -43,5 +43,22 @@ public static class HostRun
 		return at < 0 ? string.Empty : output.Substring(at);
 	}
 
+	/// <summary>
+	/// For the rule tests: only the host's scene in this process (what earlier tests built is
+	/// gone), after one frame, with a fresh save.
+	/// </summary>
+	public static void FreshScene()
+	{
+		foreach (UnityEngine.MonoBehaviour b in UnityEngine.Engine.FindAll<UnityEngine.MonoBehaviour>()) UnityEngine.Object.Destroy(b.gameObject);
+		UnityEngine.Engine.Step();
+		while (UnityEngine.Camera.main != null) {
+			UnityEngine.Object.Destroy(UnityEngine.Camera.main.gameObject);
+			UnityEngine.Engine.Step();
+		}
+		Scene.Build(global::Version.Full);
+		UnityEngine.Engine.Step();
+		GameSave.data = new GameSaveData();
+	}
+
 	public const string NewGame = "wait 2; click Start New Adventure; wait 1; click S T A R T   G A M E; wait 5";
 }

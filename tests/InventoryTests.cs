@@ -70,7 +70,7 @@ public class InventoryTests
 		Assert.Contains("\"Equipped Iron Helmet.\"", s[4]);
 		// The picked card turns a quarter or more, the hero, the sword and the entrance with it.
 		Assert.Contains("card 0 0 template 0 rotation 1", s[5]);
-		Assert.Contains("hero Dwarf level 1 health 10/10 mana 4/10 light intensity 0.50 range 4.00 tile 2 3", s[5]);
+		Assert.Contains("hero Dwarf level 1 health 10/10 mana 4/10 tile 2 3 light intensity 0.50 range 4.00", s[5]);
 		Assert.Contains("items Short Sword tile 2 3", s[5]);
 		Assert.Contains("decoration Entrance turned 90.0 tile 4 2", s[5]);
 		Assert.Contains("card 0 0 template 0 rotation 2", s[6]);

@@ -5,18 +5,11 @@ using Xunit;
 /// <summary>The rules under the inventory, items and decorations: equipping, the inventory's order, item stacks, item rolls, chests, the next dungeon, turning cards.</summary>
 public class ItemRulesTests
 {
-	/// <summary>Only the host's scene (old objects gone), after one frame, with a fresh save and level 1's first card.</summary>
+	/// <summary>The host's scene with a fresh save and level 1's first card.</summary>
 	static Card Scene()
 	{
-		foreach (MonoBehaviour b in Engine.FindAll<MonoBehaviour>()) Object.Destroy(b.gameObject);
-		Engine.Step();
-		while (Camera.main != null) {
-			Object.Destroy(Camera.main.gameObject);
-			Engine.Step();
-		}
-		global::Scene.Build(Version.Full);
-		Engine.Step();
-		GameSave.data = new GameSaveData { dungeonLevel = 1 };
+		HostRun.FreshScene();
+		GameSave.data.dungeonLevel = 1;
 		CardMgr.i.ChangeToLevel(0);
 		// Template 0: XX.XX / X...X / ..... / X...X / XX.XX
 		return CardMgr.i.CreateCard(0, 0, 0, 0);

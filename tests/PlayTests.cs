@@ -14,7 +14,7 @@ public class PlayTests
 	/// <summary>The tile of the hero in each map and screen printed, in order.</summary>
 	static string[] HeroTiles(string output)
 	{
-		return Regex.Matches(output, @"(?m)^  hero .* tile (-?\d+ -?\d+)$").Select(m => m.Groups[1].Value).ToArray();
+		return Regex.Matches(output, @"(?m)^  hero .* tile (-?\d+ -?\d+)( light .*)?$").Select(m => m.Groups[1].Value).ToArray();
 	}
 
 	/// <summary>Holds a touch on the hero's own tile (the camera centres it) for 2.2 s.</summary>

@@ -9,15 +9,11 @@ using Xunit;
 /// <summary>The rules behind saving, loading, options and help, through the game's own classes.</summary>
 public class SaveRulesTests
 {
-	/// <summary>The host's scene, built once in this process; each test starts with no saves or options.</summary>
+	/// <summary>The host's scene; each test starts with no saves or options.</summary>
 	static void Setup()
 	{
-		if (GameMgr.i == null) {
-			Scene.Build(global::Version.Full);
-			Engine.Step();
-		}
+		HostRun.FreshScene();
 		foreach (string key in new[] { "save", "options" }.Concat(Enumerable.Range(1, 6).SelectMany(n => new[] { "save" + n, "saveDesc" + n }))) PlayerPrefs.DeleteKey(key);
-		GameSave.data = new GameSaveData();
 	}
 
 	[Fact]
