@@ -29,7 +29,7 @@ public class FlickerTorch : MonoBehaviour {
 		if(timer <= Time.time) {
 			timer = Time.time + UnityEngine.Random.value * (timerMax - timerMin) + timerMin;
 
-			// Offsets are centred: UnityEngine.Random.value*factor minus half the factor spans [-factor/2,
+			// Offsets are centred: Random.value*factor minus half the factor spans [-factor/2,
 			// +factor/2].
 			float f = factorColor * 0.5f;
 			l.color = new Color(Mathf.Clamp01(startColor.r + UnityEngine.Random.value * factorColor - f), Mathf.Clamp01(startColor.g + UnityEngine.Random.value * factorColor - f), Mathf.Clamp01(startColor.b + UnityEngine.Random.value * factorColor - f), 1f);

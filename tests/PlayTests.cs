@@ -82,17 +82,20 @@ public class PlayTests
 	[Fact]
 	public void RangedShowsTheLineOfSightAndFires()
 	{
-		// The magic missile from the floor is equipped; a bat behind the walls, then in clear view, is shot at.
+		// The magic missile from the floor is equipped; a bat behind the walls, then in clear view, is shot at and pursues the hero.
 		string o = Play(2, "tile 1 2; wait 3; tile 0 2; wait 3; tap 512 384; wait 1; tap 502 294; wait 1; click 5; wait 1; click equip; wait 1; click O K; wait 1; tap 572 406; wait 5; "
 			+ "tile 2 2; wait 3; tile 4 2; wait 3; tap 444 312; wait 5; tile 2 2; wait 3; tile 2 4; wait 3; tap 583 311; wait 5; tile 2 6; wait 3; tile 3 7; wait 3; tile 4 7; wait 3; tap 442 311; wait 5; "
-			+ "tap 264 332; wait 0.2; screen; wait 3; tile 6 7; wait 3; touch 0 began 360 390; wait 0.2; screen; touch 0 ended 360 390; wait 0.5; screen; wait 3; map");
+			+ "tap 264 332; wait 0.2; screen; wait 3; tile 6 7; wait 3; touch 0 began 360 390; wait 0.2; screen; touch 0 ended 360 390; wait 0.5; screen; wait 1; map; wait 3; map");
 		string[] screens = o.Split("> screen").Skip(1).ToArray();
 		Assert.Contains("text \"Can't see enemy!\"", screens[0]);
 		Assert.Contains("enemy Cave Bat level 1 health 3/3 mana 0/0 at (264, 332) tile 8 5", screens[0]);
 		Assert.Contains("line of sight from (512, 378) to (362, 382)", screens[1]);
 		Assert.Contains("projectile Magic Projectile", screens[2]);
-		Assert.Contains("hero Dwarf level 1 health 10/10 mana 8/10 tile 6 7", screens[2]);
-		Assert.Contains("enemy Cave Bat level 1 health 2/3 mana 0/0 tile 8 5", screens[2]);
+		string[] maps = o.Split("> map").Skip(1).ToArray();
+		Assert.Contains("hero Dwarf level 1 health 10/10 mana 8/10 tile 6 7", maps[0]);
+		Assert.Contains("enemy Cave Bat level 1 health 2/3 mana 0/0 tile 8 6", maps[0]);
+		// Hit, the bat that did not see the hero pursues him.
+		Assert.Contains("enemy Cave Bat level 1 health 2/3 mana 0/0 tile 7 7", maps[1]);
 	}
 
 	[Fact]
