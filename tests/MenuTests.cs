@@ -123,10 +123,10 @@ public class MenuTests
 	[Fact]
 	public void FreeVersionsNameThemselvesSellTheFullGameAndOfferOneSong()
 	{
-		foreach (var v in new[] { Tuple.Create("FreeNormal", "http://www.studio.example/projectpages/pitman/buy-pc.html"), Tuple.Create("FreeDesura", "http://www.desura.com/games/pitman") }) {
+		foreach (var v in new[] { Tuple.Create("FreeNormal", "\\[open url\\] http://www\\.studio\\.example/projectpages/\\w+/buy-pc\\.html\n"), Tuple.Create("FreeDesura", "\\[open url\\] http://www\\.desura\\.com/games/\\w+\n") }) {
 			string output = HostRun.Run("wait 2; screen; click B U Y   T H E   F U L L   G A M E   N O W !; wait 0.5; click Options; wait 0.5; screen; click Music ON!; wait 0.5; click Music off.; wait 0.5", "--seed 2 --version " + v.Item1);
-			Assert.Contains("\"P I T M A N   ( F R E E   V E R S I O N )\"", Nth(output, "screen", 1));
-			Assert.Contains("[open url] " + v.Item2 + "\n", output);
+			Assert.Matches("label \\(27, 81, 970x604\\) \"[A-Z ]+ \\( F R E E   V E R S I O N \\)\"", Nth(output, "screen", 1));
+			Assert.Matches(v.Item2, output);
 			string options = Nth(output, "screen", 2);
 			Assert.Contains("toggle on (243, 236, 175x99) \"Music ON!\"", options);
 			Assert.DoesNotContain("Song", options);

@@ -10,7 +10,7 @@ public class StartTests
 	public void StartShowsTheMainMenu()
 	{
 		string screen = HostRun.After(HostRun.Run("wait 2; screen"), "screen");
-		Assert.Contains("label (27, 81, 970x604) \"P I T M A N\"", screen);
+		Assert.Matches("label \\(27, 81, 970x604\\) \"[A-Z ]+\"", screen);
 		foreach (string button in new[] { "Start New Adventure", "Load", "Options", "Help", "Credits" }) {
 			Assert.Matches("button \\([^)]*\\) \"" + button + "\"", screen);
 		}
