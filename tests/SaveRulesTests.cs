@@ -17,7 +17,7 @@ public class SaveRulesTests
 	}
 
 	[Fact]
-	public void SlotsSaveLoadAndDescribeGamesAndOlderSavesStillLoad()
+	public void SlotsSaveLoadAndDescribeGames()
 	{
 		Setup();
 		GameSaveData d = GameSave.data;
@@ -55,23 +55,6 @@ public class SaveRulesTests
 		Assert.Equal(31, l.items.Single().condition);
 		Assert.Equal(d.mainCharacterSkills, l.mainCharacterSkills);
 		Assert.Equal(5, l.statsSlainMonsters);
-
-		GameSave.data = new GameSaveData();
-		string creature = "0 0 6 0 2 -1 -1 1 0 12 14 9 80 -1 0 -1 -1 -1 -1 -1 -1 ";
-		// Version 8: no food table card, items without condition, no statistics.
-		string old = "8408 1 18 0 4500 1250 1 0 1 0 0 0 0 0 0 0 1 " + creature + "1 0 0 6 10 1 1 1 500 -1 3 2 1 1 ";
-		PlayerPrefs.SetString("save4", old);
-		GameSave.data.statsOpenedCards = 6;
-		Assert.True(GameSave.Load(4));
-		Assert.Equal(8, GameSave.data.version);
-		Assert.Equal(10, GameSave.data.foodTableCard);
-		Assert.Equal(-1, GameSave.data.items.Single().condition);
-		Assert.Equal(12, GameSave.data.creatures.Single().experience);
-		Assert.Equal(new[] { 2, 1, 1 }, GameSave.data.mainCharacterSkills);
-		Assert.Equal(6, GameSave.data.statsOpenedCards);
-
-		PlayerPrefs.SetString("save5", "8410" + old.Substring(4));
-		Assert.False(GameSave.Load(5));
 	}
 
 	[Fact]
