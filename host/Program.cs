@@ -17,14 +17,13 @@ public static class Program
 			if (args[i] == "--version") version = (Version)Enum.Parse(typeof(Version), args[++i]);
 			else if (args[i] == "--seed") UnityEngine.Random.seed = int.Parse(args[++i]);
 		}
-		Run(version, Console.In, Console.Out);
+		Run(version, Console.In);
 		return 0;
 	}
 
 	/// <summary>Builds the scene and runs one command a line until quit or the end of input.</summary>
-	public static void Run(Version version, TextReader input, TextWriter output)
+	static void Run(Version version, TextReader input)
 	{
-		Console.SetOut(output);
 		Scene.Build(version);
 		Frames(1);
 		string line;

@@ -32,9 +32,8 @@ namespace UnityEngine
 
 		public static Object Instantiate(Object original)
 		{
-			GameObject go = original as GameObject ?? ((Component)original).gameObject;
-			GameObject clone = Cloning.Clone(go, go.transform.position, go.transform.rotation);
-			return original is GameObject ? (Object)clone : clone.components[go.components.IndexOf((Component)original)];
+			Transform t = (original as GameObject ?? ((Component)original).gameObject).transform;
+			return Instantiate(original, t.position, t.rotation);
 		}
 
 		public static Object Instantiate(Object original, Vector3 position, Quaternion rotation)
