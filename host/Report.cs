@@ -61,8 +61,10 @@ public static class Report
 		StringBuilder b = new StringBuilder(decoration.name);
 		UsableDecoration ud = decoration.GetComponent<UsableDecoration>();
 		if (ud != null && ud.saveData != null && ud.saveData.wasUsed) b.Append(" (used)");
-		Light l = decoration.GetComponentInChildren<Light>();
-		if (l != null) b.Append(" light " + l.color + " intensity " + l.intensity.ToString("0.00") + " range " + l.range.ToString("0.00"));
+		for (int i = 0; i < decoration.transform.childCount; i++) {
+			Light l = decoration.transform.GetChild(i).GetComponent<Light>();
+			if (l != null) b.Append(" light " + l.color + " intensity " + l.intensity.ToString("0.00") + " range " + l.range.ToString("0.00"));
+		}
 		b.Append(" turned " + decoration.transform.eulerAngles.y.ToString("0.0"));
 		return b.ToString();
 	}

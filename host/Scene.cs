@@ -197,9 +197,8 @@ public static class Scene
 			DecorationType type = (DecorationType)int.Parse(decorationLines[i].Split(' ')[1]);
 			GameObject d = Prop("Decoration " + i, Color.white, 1f, true);
 			if (type == DecorationType.Torch) {
-				Light l = LightChild(d, 5f, 1f);
-				l.gameObject.AddComponent<FlickerTorch>();
-				FadeTorch fade = l.gameObject.AddComponent<FadeTorch>();
+				LightChild(d, 5f, 1f).gameObject.AddComponent<FlickerTorch>();
+				FadeTorch fade = LightChild(d, 5f, 1f).gameObject.AddComponent<FadeTorch>();
 				fade.speedRandomness = 0.2f;
 			} else if (type == DecorationType.End) {
 				LightChild(d, 6f, 1.5f);

@@ -847,10 +847,12 @@ public class GUIMgr : MonoBehaviour
 		if( GameSave.HasSave() && mainCharacter == null && GUI.Button(rectButtonMenu[1], "Continue Current Game", buttonStyle ) )
 		{
 			mode = Mode.Inventory;
-			Enable(false);
 			// If the saved game cannot be read, a new game starts in its place.
 			if( GameSave.Load() )
+			{
+				Enable(false);
 				GameMgr.i.ReloadData();
+			}
 			else
 				GameMgr.i.RestartGame();
 		}

@@ -71,6 +71,18 @@ public class MenuTests
 	}
 
 	[Fact]
+	public void ContinueOnASaveTooNewToReadStartsANewGameAtItsIntro()
+	{
+		string prefs = Prefs();
+		File.WriteAllText(prefs, "save\t8410 2 5 0 4500 1250 1 10 \n");
+		string output = HostRun.Run("wait 2; click Continue Current Game; wait 1; screen; click S T A R T   G A M E; wait 5; map", "--seed 2", prefs);
+		File.Delete(prefs);
+		Assert.Contains("[error] too new version of save file!", output);
+		Assert.Contains("\"S T A R T   G A M E\"", Nth(output, "screen", 1));
+		Assert.Contains("card 0 0 template 0", Nth(output, "map", 1));
+	}
+
+	[Fact]
 	public void OptionsChangeMusicSoundAndModeAndAreKeptAfterARestart()
 	{
 		string prefs = Prefs();

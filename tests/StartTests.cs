@@ -39,7 +39,12 @@ public class StartTests
 
 	static Match Arrow(string screen) { return Regex.Match(screen, @"arrow Arrow \d at \((\d+), (\d+)\) \(([^)]*)\)"); }
 
-	static string Torch(string screen) { return Regex.Match(screen, @"decoration Torch light (.*) turned").Groups[1].Value; }
+	/// <summary>A torch's flickering light, then its fading one, each as intensity and range.</summary>
+	static float[][] Torch(string screen)
+	{
+		MatchCollection m = Regex.Matches(Regex.Match(screen, "decoration Torch .*").Value, @"intensity ([\d.]+) range ([\d.]+)");
+		return m.Select(l => new[] { float.Parse(l.Groups[1].Value), float.Parse(l.Groups[2].Value) }).ToArray();
+	}
 
 	[Fact]
 	public void TorchesArrowsCardsAndTheEndAnimate()
@@ -50,14 +55,19 @@ public class StartTests
 		Assert.True(arrow.Success);
 		Assert.NotEqual(arrow.Groups[3].Value, Arrow(before[2]).Groups[3].Value);
 
-		string output = HostRun.Run(walk + "; tap " + arrow.Groups[1].Value + " " + arrow.Groups[2].Value + "; wait 0.4; map; wait 3; map; screen; wait 0.2; screen", "--seed 1");
+		string output = HostRun.Run(walk + "; tap " + arrow.Groups[1].Value + " " + arrow.Groups[2].Value + "; wait 0.4; map; wait 3; map; " + string.Concat(Enumerable.Repeat("screen; wait 0.05; ", 8)), "--seed 1");
 		string[] maps = Regex.Split(output, "> map");
 		float dropping = float.Parse(Regex.Match(maps[1], @"card 0 -1 template \d rotation \d height ([\d.]+)").Groups[1].Value);
 		Assert.True(dropping > 1f);
 		Assert.Contains("card 0 -1 template 1 rotation 2 height 0.00", maps[2]);
 		string[] screens = Regex.Split(output, "> screen");
-		Assert.NotEqual(string.Empty, Torch(screens[3]));
-		Assert.NotEqual(Torch(screens[3]), Torch(screens[4]));
+		float[][][] torch = screens.Skip(3).Select(Torch).ToArray();
+		Assert.All(torch, t => Assert.Equal(2, t.Length));
+		// The flickering light jumps and holds; the fading one swings intensity and range together.
+		Assert.Contains(Enumerable.Range(1, 7), i => torch[i][0].SequenceEqual(torch[i - 1][0]));
+		Assert.Contains(Enumerable.Range(1, 7), i => !torch[i][0].SequenceEqual(torch[i - 1][0]));
+		Assert.All(torch, t => Assert.Equal(t[1][0] - 1f, t[1][1] - 5f, 0.001f));
+		Assert.NotEqual(torch[0][1], torch[7][1]);
 
 		// A saved game in the last dungeon, with the end decoration beside the hero.
 		string prefs = Path.GetTempFileName();
