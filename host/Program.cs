@@ -127,7 +127,7 @@ public static class Program
 			Console.WriteLine("tile " + x + " " + y + " is hidden behind the walls");
 			return;
 		}
-		if (chosen.z <= 0f || chosen.x < 0f || chosen.y < 0f || chosen.x >= Screen.width || chosen.y >= Screen.height) {
+		if (!Report.OnScreen(chosen)) {
 			Console.WriteLine("tile " + x + " " + y + " is off screen");
 			return;
 		}

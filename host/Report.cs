@@ -14,7 +14,7 @@ public static class Report
 
 	static string Exact(Vector3 v) { return "(" + v.x.ToString("0.00") + ", " + v.y.ToString("0.00") + ", " + v.z.ToString("0.00") + ")"; }
 
-	static bool OnScreen(Vector3 s) { return s.z > 0f && s.x >= 0f && s.y >= 0f && s.x < UnityEngine.Screen.width && s.y < UnityEngine.Screen.height; }
+	public static bool OnScreen(Vector3 s) { return s.z > 0f && s.x >= 0f && s.y >= 0f && s.x < UnityEngine.Screen.width && s.y < UnityEngine.Screen.height; }
 
 	static string At(Tile t) { return " tile " + t.absPosition.x + " " + t.absPosition.y; }
 
