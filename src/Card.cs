@@ -230,31 +230,23 @@ public class Card : MonoBehaviour {
 	
 	/// <summary>
 	/// Stitches edge tiles to the adjacent card's facing edge: top row to its bottom row, right
-	/// column to its left column, and so on.
+	/// column to its left column, and so on; with no card on a side, that edge links to nothing.
 	/// </summary>
 	void UpdateTiles () {
 		int size = CardMgr.i.cardSize;
 		int lastIndex = size - 1;
 		
-		if (neighbours[0] != null) {
-			for (int l = 0; l < size; l++) {
-				rotatedTiles[l].neighbours[0] = neighbours[0].rotatedTiles[l + lastIndex * size];
-			}
+		for (int l = 0; l < size; l++) {
+			rotatedTiles[l].neighbours[0] = neighbours[0] != null ? neighbours[0].rotatedTiles[l + lastIndex * size] : null;
 		}
-		if (neighbours[1] != null) {
-			for (int c = 0; c < size; c++) {
-				rotatedTiles[lastIndex + c * size].neighbours[1] = neighbours[1].rotatedTiles[0 + c * size];
-			}
+		for (int c = 0; c < size; c++) {
+			rotatedTiles[lastIndex + c * size].neighbours[1] = neighbours[1] != null ? neighbours[1].rotatedTiles[0 + c * size] : null;
 		}
-		if (neighbours[2] != null) {
-			for (int l = 0; l < size; l++) {
-				rotatedTiles[l + lastIndex * size].neighbours[2] = neighbours[2].rotatedTiles[l];
-			}
+		for (int l = 0; l < size; l++) {
+			rotatedTiles[l + lastIndex * size].neighbours[2] = neighbours[2] != null ? neighbours[2].rotatedTiles[l] : null;
 		}
-		if (neighbours[3] != null) {
-			for (int c = 0; c < size; c++) {
-				rotatedTiles[0 + c * size].neighbours[3] = neighbours[3].rotatedTiles[lastIndex + c * size];
-			}
+		for (int c = 0; c < size; c++) {
+			rotatedTiles[0 + c * size].neighbours[3] = neighbours[3] != null ? neighbours[3].rotatedTiles[lastIndex + c * size] : null;
 		}
 	}
 	

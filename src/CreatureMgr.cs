@@ -404,7 +404,7 @@ public class CreatureMgr : MonoBehaviour {
 				
 				// Moves player-controlled creatures to the front so they act first in the next
 				// cycle.
-				this.creatures.Sort((c1, c2) => c1.saveData.isControlledByPlayer ? -1 : c2.saveData.isControlledByPlayer ? 1 : 0);
+				this.creatures.Sort((c1, c2) => c1.saveData.isControlledByPlayer == c2.saveData.isControlledByPlayer ? 0 : c1.saveData.isControlledByPlayer ? -1 : 1);
 				
 				foreach (Creature ccc in this.creatures) {
 					ccc.nextAttackTarget = null;
@@ -824,7 +824,7 @@ public class CreatureMgr : MonoBehaviour {
                         uv[idx + 3] = this.pathUVCoordsBad[3];
                     }
 					k++;
-					if (p >= this.pathVisualizeMaxLength) {
+					if (k >= this.pathVisualizeMaxLength) {
 						break;
 					}
 				}

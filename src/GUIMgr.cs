@@ -175,9 +175,9 @@ public class GUIMgr : MonoBehaviour
 				int inventoryMaxCapacity = SkillCalculations.InventoryMax(GameMgr.i.mainCharacter.skills);
 
 				if(isIPad)
-					inventoryPosition = Mathf.Clamp(inventoryPosition + inventoryMovingX, 0, inventoryMaxCapacity/2 * inventoryItemSize * inventoryItemSizeFactor - inventoryGroup.width);
+					inventoryPosition = Mathf.Clamp(inventoryPosition + inventoryMovingXFade, 0, inventoryMaxCapacity/2 * inventoryItemSize * inventoryItemSizeFactor - inventoryGroup.width);
 				else
-					inventoryPosition = Mathf.Clamp(inventoryPosition + inventoryMovingX, 0, inventoryMaxCapacity * inventoryItemSize * inventoryItemSizeFactor - inventoryGroup.width);
+					inventoryPosition = Mathf.Clamp(inventoryPosition + inventoryMovingXFade, 0, inventoryMaxCapacity * inventoryItemSize * inventoryItemSizeFactor - inventoryGroup.width);
 
 				if(inventoryPosition < 0)
 					inventoryPosition = 0;
@@ -427,6 +427,7 @@ public class GUIMgr : MonoBehaviour
         {
 			GameMgr.i.SaveOptions();
 			options = false;
+			GUI.EndGroup();
             return;
         }
 

@@ -257,9 +257,9 @@ public class GameMgr : MonoBehaviour
 
 		fakeGUIinfoText.fontSize = fakeGUItext.fontSize;
 		fakeGUInameText.fontSize = fakeGUImessage.fontSize;
-		// The name text moves down as the font grows. Example: size 50 gives y = 0.925 + 0.04 =
-		// 0.965.
-		fakeGUInameText.transform.position = new Vector3(0.012f, 0.925f + 0.04f * (fakeGUIinfoText.fontSize/50.0f), 0.1f);
+		// The name text moves down as the font grows. Example: size 50 gives y = 0.925 - 0.04 =
+		// 0.885.
+		fakeGUInameText.transform.position = new Vector3(0.012f, 0.925f - 0.04f * (fakeGUIinfoText.fontSize/50.0f), 0.1f);
 	}
 
 	/// <summary>
@@ -854,7 +854,7 @@ public class GameMgr : MonoBehaviour
 				// Speed grows with the zoom so panning feels the same at every distance.
 				Vector3 v = new Vector3(x*10.0f, 0.0f, z*10.0f) * Time.deltaTime * (GameSave.data.cameraZoomFactor + 1.0f);
 				
-				camDummy.transform.Translate(v, Space.World);
+				camDummy.transform.Translate(v, Space.Self);
 			} else {
 				fakeGUIbuttonCameraMove.position = fakeGUIbuttonCameraMoveStartPos;
 				fakeGUIbuttonCameraMove.localScale = fakeGUIbuttonCameraMoveStartScale;

@@ -19,9 +19,9 @@ public class OscillateBetween : MonoBehaviour {
 	// Update is called once per frame
 	void Update () {
 		seconds += Time.deltaTime;
-		// f swings between 0 and 1 and back over two maxSeconds, since the sine argument only
-		// reaches PI before wrapping.
-		float f = 0.5f + Mathf.Sin(Mathf.PI * (seconds / maxSeconds)) * 0.5f;
+		// f swings between 0 and 1 and back once every maxSeconds, so the sine argument runs up to
+		// 2 PI before wrapping.
+		float f = 0.5f + Mathf.Sin(2f * Mathf.PI * (seconds / maxSeconds)) * 0.5f;
 		Vector3 p = Vector3.Lerp(target, start, f);
 		transform.localPosition = p;
 		if(seconds >= maxSeconds) {

@@ -172,4 +172,31 @@ public class FightRulesTests
 		Assert.False(GameMgr.i.ExtentLevel(null, 0, 2f));
 		Assert.Equal(new[] { 0, 7 }, new[] { GameSave.data.dungeonCards, GameSave.data.statsOpenedCards });
 	}
+
+	[Fact]
+	public void TheHeroWalksAPathLongerThanItsMesh()
+	{
+		HostRun.NewGameHere(2);
+		// Two rows of cards, seven long; creatures stand in the openings between the rows but the last, so the way to the
+		// card north of the hero runs east along one row and back west along the other.
+		int size = CardMgr.i.cardSize;
+		for (int x = 0; x < 7; x++) {
+			Card south = x == 0 ? CardMgr.i.cards[new Position(0, 0)] : CardMgr.i.CreateCard(0, x, 0, 0);
+			CardMgr.i.CreateCard(0, x, 1, 0);
+			if (x < 6) CreatureMgr.i.CreateCreature(2, south.rotatedTiles[2], 1).saveData.hostile = false;
+		}
+		Creature friend = CreatureMgr.i.CreateCreature(2, CardMgr.i.cards[new Position(0, 1)].rotatedTiles[2 + 4 * size], 1);
+		friend.saveData.hostile = false;
+		Creature hero = GameMgr.i.mainCharacter;
+		Tile start = hero.parentTile;
+		Vector3 s = GameMgr.i.camMain.WorldToScreenPoint(friend.transform.position + Vector3.up * 0.45f);
+		Assert.True(Report.OnScreen(s));
+		// The path has more tiles than the mesh has quads (50); the turn goes on with the first 50 shown.
+		Input.SetTouch(0, TouchPhase.Began, new Vector2(s.x, s.y));
+		for (int n = 0; n < 3; n++) Engine.Step();
+		Input.SetTouch(0, TouchPhase.Ended, new Vector2(s.x, s.y));
+		for (int n = 0; n < 90; n++) Engine.Step();
+		Assert.Equal(hero.skills[(int)Skill.Speed], Position.GetManhattanDistance(start.absPosition, hero.parentTile.absPosition));
+		Assert.True(hero.parentTile.absPosition.x > start.absPosition.x);
+	}
 }

@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Runtime.CompilerServices;
 using Xunit;
 
@@ -58,6 +59,21 @@ public static class HostRun
 		Scene.Build(global::Version.Full);
 		UnityEngine.Engine.Step();
 		GameSave.data = new GameSaveData();
+	}
+
+	/// <summary>For the rule tests: a new game in this process, started from the menu as NewGame does.</summary>
+	public static void NewGameHere(int seed)
+	{
+		FreshScene();
+		UnityEngine.Random.seed = seed;
+		foreach (string button in new[] { "Start New Adventure", "S T A R T   G A M E" }) {
+			UnityEngine.GUIRecord r = UnityEngine.GUI.records.Last(g => g.text == button);
+			UnityEngine.Vector2 p = new UnityEngine.Vector2(r.rect.x + r.rect.width * 0.5f, UnityEngine.Screen.height - (r.rect.y + r.rect.height * 0.5f));
+			UnityEngine.Input.SetTouch(0, UnityEngine.TouchPhase.Began, p);
+			UnityEngine.Engine.Step();
+			UnityEngine.Input.SetTouch(0, UnityEngine.TouchPhase.Ended, p);
+			for (int n = 0; n < 150; n++) UnityEngine.Engine.Step();
+		}
 	}
 
 	public const string NewGame = "wait 2; click Start New Adventure; wait 1; click S T A R T   G A M E; wait 5";

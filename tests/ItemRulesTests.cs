@@ -230,4 +230,47 @@ public class ItemRulesTests
 		Assert.Equal(7, item.saveData.tile);
 		Assert.Equal(1 + 1 * size, GameSave.data.decorations.Single().tile);
 	}
+
+	[Fact]
+	public void ARemovedCardLeavesNoLinksOnItsNeighbour()
+	{
+		Card card = Scene();
+		Card east = CardMgr.i.CreateCard(0, 1, 0, 0);
+		int size = CardMgr.i.cardSize;
+		Tile edge = card.rotatedTiles[size - 1 + 2 * size];
+		Assert.Same(east.rotatedTiles[2 * size], edge.neighbours[1]);
+		CardMgr.i.RemoveCard(east);
+		Assert.Null(edge.neighbours[1]);
+		Tile[] path;
+		Assert.False(Helpers.FindPath(edge, east.rotatedTiles[2 * size], out path, false, false));
+	}
+
+	/// <summary>Where slot 1 of the inventory strip is drawn, in GUI pixels.</summary>
+	static float SlotOne() { return GUI.records.Last(r => r.text == "1").rect.x; }
+
+	[Fact]
+	public void TheInventoryStripGlidesToAStopAfterADrag()
+	{
+		HostRun.NewGameHere(2);
+		Creature hero = GameMgr.i.mainCharacter;
+		// Strength 20 carries 50 items, a strip much wider than its window.
+		hero.skills[0] = 20;
+		Vector3 h = GameMgr.i.camMain.WorldToScreenPoint(hero.parentTile.worldPos);
+		Input.SetTouch(0, TouchPhase.Began, new Vector2(h.x, h.y));
+		Engine.Step();
+		Input.SetTouch(0, TouchPhase.Ended, new Vector2(h.x, h.y));
+		Frames(0.5f);
+		Assert.Equal(Mode.Inventory, GUIMgr.i.mode);
+		float x = SlotOne();
+		// A drag to the left by 20 px a frame, released while still moving.
+		for (int n = 0; n <= 10; n++) {
+			Input.SetTouch(0, n == 0 ? TouchPhase.Began : n == 10 ? TouchPhase.Ended : TouchPhase.Moved, new Vector2(800 - 20 * n, 480));
+			Engine.Step();
+		}
+		float released = SlotOne();
+		Assert.Equal(x - 200, released, 1);
+		Frames(1);
+		// The strip glides on a little and stops.
+		Assert.InRange(released - SlotOne(), 20, 60);
+	}
 }

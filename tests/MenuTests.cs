@@ -154,7 +154,8 @@ public class MenuTests
 			+ zoom + "; tap 45 475; wait 0.2; screen");
 		Func<int, string> hero = n => Regex.Match(Nth(output, "screen", n), "hero .* at \\(\\d+, \\d+\\)").Value;
 		Assert.EndsWith("at (512, 386)", hero(1));
-		Assert.NotEqual(hero(1), hero(2));
+		// Pushed right and up, the stick pans the view right and forward, whatever the camera's turn: the hero moves left and down.
+		Assert.EndsWith("at (175, 142)", hero(2));
 		Assert.Contains("texture Focus Button (9, 439, 73x73)", Nth(output, "screen", 2));
 		Assert.NotEqual(hero(2), hero(3));
 		Assert.NotEqual(hero(3), hero(4));

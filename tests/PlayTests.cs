@@ -33,7 +33,7 @@ public class PlayTests
 	public void ExploreLaysANewCardWithItsContentsFromAnArrow()
 	{
 		string o = Play(19, "tile 0 2; wait 3; screen; tap 581 312; wait 5; map; screen");
-		Assert.Contains("arrow Arrow 3 at (581, 312)", o);
+		Assert.Contains("arrow Arrow 3 at (583, 311)", o);
 		string map = HostRun.After(o, "map");
 		Assert.Contains("cards left 19", map);
 		Assert.Contains("card -1 0 template", map);

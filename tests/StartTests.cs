@@ -50,10 +50,13 @@ public class StartTests
 	public void TorchesArrowsCardsAndTheEndAnimate()
 	{
 		string walk = HostRun.NewGame + "; tile 2 2; wait 2; tile 2 0; wait 2; screen; wait 0.3; screen";
-		string[] before = Regex.Split(HostRun.Run(walk, "--seed 1"), "> screen");
+		string[] before = Regex.Split(HostRun.Run(walk + string.Concat(Enumerable.Repeat("; wait 0.05; screen", 20)), "--seed 1"), "> screen");
 		Match arrow = Arrow(before[1]);
 		Assert.True(arrow.Success);
 		Assert.NotEqual(arrow.Groups[3].Value, Arrow(before[2]).Groups[3].Value);
+		// Over a second the arrow sways the whole way to its target, 0.3 from where it started.
+		UnityEngine.Vector3[] sway = before.Skip(3).Select(b => Arrow(b).Groups[3].Value.Split(", ").Select(float.Parse).ToArray()).Select(v => new UnityEngine.Vector3(v[0], v[1], v[2])).ToArray();
+		Assert.Equal(0.3f, sway.Max(a => sway.Max(b => UnityEngine.Vector3.Distance(a, b))), 0.03f);
 
 		string output = HostRun.Run(walk + "; tap " + arrow.Groups[1].Value + " " + arrow.Groups[2].Value + "; wait 0.4; map; wait 3; map; " + string.Concat(Enumerable.Repeat("screen; wait 0.05; ", 8)), "--seed 1");
 		string[] maps = Regex.Split(output, "> map");
