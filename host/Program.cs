@@ -88,7 +88,7 @@ public static class Program
 	}
 
 	/// <summary>Taps the centre of the GUI control last drawn with that text.</summary>
-	static void Click(string text)
+	public static void Click(string text)
 	{
 		GUIRecord r = GUI.records.LastOrDefault(g => g.text == text && g.kind != "label" && g.kind != "picture") ?? GUI.records.LastOrDefault(g => g.text == text);
 		if (r == null) {

@@ -1,7 +1,6 @@
 using System;
 using System.Diagnostics;
 using System.IO;
-using System.Linq;
 using System.Runtime.CompilerServices;
 using Xunit;
 
@@ -67,11 +66,7 @@ public static class HostRun
 		FreshScene();
 		UnityEngine.Random.seed = seed;
 		foreach (string button in new[] { "Start New Adventure", "S T A R T   G A M E" }) {
-			UnityEngine.GUIRecord r = UnityEngine.GUI.records.Last(g => g.text == button);
-			UnityEngine.Vector2 p = new UnityEngine.Vector2(r.rect.x + r.rect.width * 0.5f, UnityEngine.Screen.height - (r.rect.y + r.rect.height * 0.5f));
-			UnityEngine.Input.SetTouch(0, UnityEngine.TouchPhase.Began, p);
-			UnityEngine.Engine.Step();
-			UnityEngine.Input.SetTouch(0, UnityEngine.TouchPhase.Ended, p);
+			Program.Click(button);
 			for (int n = 0; n < 150; n++) UnityEngine.Engine.Step();
 		}
 	}
