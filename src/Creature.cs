@@ -21,9 +21,9 @@ public class Creature : MonoBehaviour {
 	public GameObject poisonEffect;
 	public GameObject invisibilityEffect;
 	public Item currentWeapon;
-	public int[] skills = new int[13];
+	public int[] skills = new int[(int)Skill.Count];
 	public Inventory inventory = new Inventory();
-	public Item[] currentArmour = new Item[5];
+	public Item[] currentArmour = new Item[(int)ArmourType.Count];
 
 	public Transform shadow;
 	private Material shadowMaterial;
@@ -34,8 +34,8 @@ public class Creature : MonoBehaviour {
 		// A negative health value marks a creature that has never been set up, so it starts with
 		// full health and mana.
 		if (saveData.health < 0) {
-			saveData.health = skills[3];
-			saveData.mana = skills[4];
+			saveData.health = skills[(int)Skill.MaxHealth];
+			saveData.mana = skills[(int)Skill.MaxMana];
 		}
 	}
 
@@ -96,7 +96,7 @@ public class Creature : MonoBehaviour {
 
 	public bool HasEquipped(Item i) {
 		bool armourEquipped = false;
-		for (int j = 0; j < 5; j++) {
+		for (int j = 0; j < (int)ArmourType.Count; j++) {
 			armourEquipped = armourEquipped || (i == currentArmour[j]);
 		}
 		return i == currentWeapon || armourEquipped;
@@ -120,7 +120,7 @@ public class Creature : MonoBehaviour {
 
 	public int ArmourPower() {
 		int power = 0;
-		for (int i = 0; i < 5; i++) {
+		for (int i = 0; i < (int)ArmourType.Count; i++) {
 			if (currentArmour[i] != null) {
 				power += currentArmour[i].impact;
 			}
@@ -146,7 +146,7 @@ public class Creature : MonoBehaviour {
 
 	public void DegenerateArmour() {
 		List<Item> armoursToDegenerate = new List<Item>();
-		for (int i = 0; i < 5; i++) {
+		for (int i = 0; i < (int)ArmourType.Count; i++) {
 			if (currentArmour[i] != null) {
 				armoursToDegenerate.Add(currentArmour[i]);
 			}
@@ -167,7 +167,7 @@ public class Creature : MonoBehaviour {
 		if (currentWeapon == i) {
 			currentWeapon = null;
 		}
-		for (int j = 0; j < 5; j++) {
+		for (int j = 0; j < (int)ArmourType.Count; j++) {
 			if (currentArmour[j] == i) {
 				currentArmour[j] = null;
 			}
@@ -182,20 +182,20 @@ public class Creature : MonoBehaviour {
 		bool shortMessage = true;
 
 		if (percental) {
-			// A percental h is a percent of max health (skills[3]). It is turned back into a
+			// A percental h is a percent of max health (the MaxHealth skill). It is turned back into a
 			// percent after clamping, so the message shows the change that really happened, e.g.
 			// +50% with 20/40 health shows +50%, but at 30/40 it shows +25%.
-			h = Mathf.RoundToInt((float)h / 100f * (float)skills[3]);
+			h = Mathf.RoundToInt((float)h / 100f * (float)skills[(int)Skill.MaxHealth]);
 		}
 
 		int before = saveData.health;
 		saveData.health += h;
-		saveData.health = Mathf.Clamp(saveData.health, 0, skills[3]);
+		saveData.health = Mathf.Clamp(saveData.health, 0, skills[(int)Skill.MaxHealth]);
 
 		h = saveData.health - before;
 
 		if (percental) {
-			h = Mathf.RoundToInt((float)h * 100f / (float)skills[3]);
+			h = Mathf.RoundToInt((float)h * 100f / (float)skills[(int)Skill.MaxHealth]);
 		}
 
 		ShortMessage msg = GameMgr.i.CreateShortMessage((h > 0 ? "+" : string.Empty) + h.ToString() + (percental ? "%" : string.Empty), parentTile.worldPos + Vector3.up, 1.5f);
@@ -232,7 +232,7 @@ public class Creature : MonoBehaviour {
 
 		int before = saveData.mana;
 		saveData.mana += m;
-		saveData.mana = Mathf.Clamp(saveData.mana, 0, skills[4]);
+		saveData.mana = Mathf.Clamp(saveData.mana, 0, skills[(int)Skill.MaxMana]);
 
 		if (before != saveData.mana) {
 			m = saveData.mana - before;
@@ -258,8 +258,8 @@ public class Creature : MonoBehaviour {
 		int threshold = (saveData.level + 1) * (saveData.level + 1) * 2;
 		while (saveData.experience >= threshold) {
 			saveData.experience -= threshold;
-			saveData.health = this.skills[3];
-			saveData.mana = this.skills[4];
+			saveData.health = this.skills[(int)Skill.MaxHealth];
+			saveData.mana = this.skills[(int)Skill.MaxMana];
 			if (this == GameMgr.i.mainCharacter) {
 				SoundMgr.i.Play(SoundMgr.i.levelUp);
 				// Only the player character's level is raised here; the level-up GUI then handles
@@ -308,8 +308,8 @@ public class Creature : MonoBehaviour {
 		}
 		saveData.level += l;
 		if (!reloading) {
-			saveData.health = skills[3];
-			saveData.mana = skills[4];
+			saveData.health = skills[(int)Skill.MaxHealth];
+			saveData.mana = skills[(int)Skill.MaxMana];
 			Message("Level " + saveData.level + "!", 0);
 		}
 	}
@@ -367,7 +367,7 @@ public class Creature : MonoBehaviour {
 	public string GetHealthAdjective() {
 		// Integer percent of max health. The returned strings begin with " " or "n " so that they
 		// can follow "a" directly ("a healthy", "an injured").
-		int percent = this.saveData.health * 100 / this.skills[3];
+		int percent = this.saveData.health * 100 / this.skills[(int)Skill.MaxHealth];
 		if (percent > 75) {
 			return " healthy";
 		} else if (percent > 50) {

@@ -160,15 +160,15 @@ public class CreatureMgr : MonoBehaviour {
 					string[] cm = lines[li].Split(Helpers.spaceSplitter, StringSplitOptions.RemoveEmptyEntries);
 					
 					if (lii == 0) {
-						int[] ps = new int[13];
-						for (int j = 0; j < 13; j++) {
+						int[] ps = new int[(int)Skill.Count];
+						for (int j = 0; j < (int)Skill.Count; j++) {
 							ps[j] = Int32.Parse(cm[j]);
 						}
 						c.skills.probabilities = Helpers.NormalizeProbabilites(ps);
 					}
 					else if (lii == 1){
 						int j = 0;
-						for (; j < 13; j++) {
+						for (; j < (int)Skill.Count; j++) {
 							c.skills.start[j] = Int32.Parse(cm[j]);
 						}
 						c.flying = Int32.Parse(cm[j]) == 1;

@@ -810,12 +810,12 @@ public class GUIMgr : MonoBehaviour
 			mainCharacter.skills[levelUpChosenMain]++;
 			// Assumes the skills array has at least 13 entries, which is the same length as
 			// levelUpChosenSkills.
-			for(int i = 0; i < 13; i++)
+			for(int i = 0; i < (int)Skill.Count; i++)
 				mainCharacter.skills[i] += levelUpChosenSkills[i];
 			GameSave.data.levelUp--;
 			levelUpChosenMain = -1;
 			levelUpChosenSub = 0;
-			levelUpChosenSkills = new int[13];
+			levelUpChosenSkills = new int[(int)Skill.Count];
 			mainCharacter.saveData.health = mainCharacter.skills[(int)Skill.MaxHealth];
 			mainCharacter.saveData.mana = mainCharacter.skills[(int)Skill.MaxMana];
 			mainCharacter.Message("Level " + mainCharacter.saveData.level + " reached!");
@@ -1029,7 +1029,7 @@ public class GUIMgr : MonoBehaviour
 					// slots, or the hero would still count it as equipped.
 					if(selectedItem == mainCharacter.currentWeapon)
 						mainCharacter.currentWeapon = null; 
-					for(int i = 0; i < 5; i++)
+					for(int i = 0; i < (int)ArmourType.Count; i++)
 					{
 						if(selectedItem == mainCharacter.currentArmour[i])
 							mainCharacter.currentArmour[i] = null;
@@ -1629,7 +1629,7 @@ public class GUIMgr : MonoBehaviour
 	/// One entry per Skill index. Points picked on the level-up screen are held here until Finish
 	/// applies them.
 	/// </summary>
-	private int[] levelUpChosenSkills = new int[13];
+	private int[] levelUpChosenSkills = new int[(int)Skill.Count];
 	
 	private List<GUIMessage> messages = new List<GUIMessage>();
 	

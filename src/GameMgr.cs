@@ -404,7 +404,7 @@ public class GameMgr : MonoBehaviour
 			float barXBorders = 0.3f;
 			// Bar width is 0.3 of the screen at full health. Example: 5/10 health gives width
 			// 0.15. A max-health skill of 0 divides by zero.
-			float scaleX = barXBorders * mainCharacter.saveData.health / mainCharacter.skills[3];
+			float scaleX = barXBorders * mainCharacter.saveData.health / mainCharacter.skills[(int)Skill.MaxHealth];
 
 			// The bar is anchored to the right edge: its left edge stays at 0.688 and it grows
 			// rightward.
@@ -424,7 +424,7 @@ public class GameMgr : MonoBehaviour
 		if(mainCharacter != null)
 		{
 			float barXBorders = 0.3f;
-			float scaleX = barXBorders * mainCharacter.saveData.mana / mainCharacter.skills[4];
+			float scaleX = barXBorders * mainCharacter.saveData.mana / mainCharacter.skills[(int)Skill.MaxMana];
 
 			// The mana bar sits one bar height below the health bar.
 			fakeGUImanaBar.transform.position = new Vector3(1.0f-barXBorders + scaleX*0.5f - 0.012f, 0.98f - GUIMgr.i.barHeight*1.5f, 0.0f);
@@ -609,9 +609,9 @@ public class GameMgr : MonoBehaviour
 			// the new first card instead, keeping skills and inventory.
 			mainCharacter = CreatureMgr.i.CreateCreature(0, mainCharTile, -1);	// -1: no skill loss
 			mainCharacter.saveData.isControlledByPlayer = true;
-			mainCharacter.skills[3] = 10;	// MaxHealth
-			mainCharacter.skills[4] = 10;	// MaxMana
-			mainCharacter.skills[8] = 2;	// 2 attacks per round
+			mainCharacter.skills[(int)Skill.MaxHealth] = 10;	// MaxHealth
+			mainCharacter.skills[(int)Skill.MaxMana] = 10;	// MaxMana
+			mainCharacter.skills[(int)Skill.Speed] = 2;	// 2 attacks per round
 			mainCharacter.saveData.hostile = false;
 			
 			// weapon
@@ -1241,11 +1241,11 @@ public class GameMgr : MonoBehaviour
 					Creature cr = CreatureMgr.i.CreateCreature(enemyIndex, card.GetRandomFreeTile(false), GameSave.data.dungeonLevel);
 					if(cr != null) {
 						// On dungeon 1, enemies on the first five cards have strength,
-						// constitution and will halved (integer division) to ease the start.
+						// dodge and block halved (integer division) to ease the start.
 						if(GameSave.data.dungeonLevel == 1 && CardMgr.i.cards.Count < 6) {
-							cr.skills[0] /= 2;	// strength
-							cr.skills[10] /= 2;	// Constitution
-							cr.skills[9] /= 2;	// will
+							cr.skills[(int)Skill.Str] /= 2;
+							cr.skills[(int)Skill.Dodge] /= 2;
+							cr.skills[(int)Skill.Block] /= 2;
 						}
 						cr.Animate(seconds*0.29f*UnityEngine.Random.value + 0.2f);
 						cr.SetHostile(true);
@@ -1256,9 +1256,9 @@ public class GameMgr : MonoBehaviour
 					Creature cr = CreatureMgr.i.CreateRandomCreature(card.GetRandomFreeTile(false), GameSave.data.dungeonLevel);
 					if(cr != null) {
 						if(GameSave.data.dungeonLevel == 1 && CardMgr.i.cards.Count < 6) {
-							cr.skills[0] /= 2;	// strength
-							cr.skills[10] /= 2;	// Constitution
-							cr.skills[9] /= 2;	// will
+							cr.skills[(int)Skill.Str] /= 2;
+							cr.skills[(int)Skill.Dodge] /= 2;
+							cr.skills[(int)Skill.Block] /= 2;
 						}
 						cr.Animate(seconds*0.29f*UnityEngine.Random.value + 0.2f);
 						cr.SetHostile(true);

@@ -251,8 +251,8 @@ public class ItemMgr : MonoBehaviour {
       case ItemType.Weapon:
       case ItemType.Armour:
         int eq = c.Equip(i);
-        if(eq == 1) c.Message("Equipped " + i.GetName(c.skills[2], true) + ".", 0);
-        else if(eq == 0) c.Message("Unequipped " + i.GetName(c.skills[2], true) + ".", 0);
+        if(eq == 1) c.Message("Equipped " + i.GetName(c.skills[(int)Skill.Int], true) + ".", 0);
+        else if(eq == 0) c.Message("Unequipped " + i.GetName(c.skills[(int)Skill.Int], true) + ".", 0);
       break;
       case ItemType.Food:
         c.Feed(i.template.impact, true);
