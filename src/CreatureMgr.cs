@@ -6,7 +6,7 @@ using System;
 
 public class CreatureMgr : MonoBehaviour {
 	private const float pathTileHalfSize = 0.2f;
-	private const float pathTileHalfSize2 = 0.35f;
+	private const float pathLastTileHalfSize = 0.35f;
 	public static CreatureMgr i;
 
 	private bool reloading = false;
@@ -129,8 +129,8 @@ public class CreatureMgr : MonoBehaviour {
 				li++;
 			}
 			else {
-				string[] cm = lines[li].Split(Helpers.spaceSplitter, StringSplitOptions.RemoveEmptyEntries);
-				count = Int32.Parse(cm[0]);
+				string[] words = lines[li].Split(Helpers.spaceSplitter, StringSplitOptions.RemoveEmptyEntries);
+				count = Int32.Parse(words[0]);
 				if (count != this.creatureObjects.Length) {
 					Debug.LogError("creature count not consistent!");
 				}
@@ -151,33 +151,33 @@ public class CreatureMgr : MonoBehaviour {
 				c.index = i;
 			}
 			// Counts the data lines read for this creature, not counting comment lines in between.
-			int lii = 0;
+			int dataLine = 0;
 			while (true) {
 				if (lines[li][0] == '#') {
 					li++;
 				}
 				else {
-					string[] cm = lines[li].Split(Helpers.spaceSplitter, StringSplitOptions.RemoveEmptyEntries);
+					string[] words = lines[li].Split(Helpers.spaceSplitter, StringSplitOptions.RemoveEmptyEntries);
 					
-					if (lii == 0) {
+					if (dataLine == 0) {
 						int[] ps = new int[(int)Skill.Count];
 						for (int j = 0; j < (int)Skill.Count; j++) {
-							ps[j] = Int32.Parse(cm[j]);
+							ps[j] = Int32.Parse(words[j]);
 						}
 						c.skills.probabilities = Helpers.NormalizeProbabilites(ps);
 					}
-					else if (lii == 1){
+					else if (dataLine == 1){
 						int j = 0;
 						for (; j < (int)Skill.Count; j++) {
-							c.skills.start[j] = Int32.Parse(cm[j]);
+							c.skills.start[j] = Int32.Parse(words[j]);
 						}
-						c.flying = Int32.Parse(cm[j]) == 1;
+						c.flying = Int32.Parse(words[j]) == 1;
 						// The name is the second piece when the line is split on quotes, so it
 						// must be the first quoted text on the line.
 						c.name = lines[li].Split(Helpers.quoteSplitter, StringSplitOptions.RemoveEmptyEntries)[1];
 						break;
 					}
-					lii++;
+					dataLine++;
 					li++;
 				}
 			}
@@ -278,7 +278,7 @@ public class CreatureMgr : MonoBehaviour {
 					}
 					// Only slow steps play footstep sounds. Of the step times used, only 0.3
 					// exceeds 0.2.
-					if(!interacting && seconds > CreatureMgr.pathTileHalfSize){
+					if(!interacting && seconds > 0.2f){
 						SoundMgr.i.Play_CreatureWalk(c.template.index, t.worldPos);
 					}
 					yield return new WaitForSeconds((seconds * 1.2f) * 0.5f);
@@ -406,8 +406,8 @@ public class CreatureMgr : MonoBehaviour {
 				// cycle.
 				this.creatures.Sort((c1, c2) => c1.saveData.isControlledByPlayer == c2.saveData.isControlledByPlayer ? 0 : c1.saveData.isControlledByPlayer ? -1 : 1);
 				
-				foreach (Creature ccc in this.creatures) {
-					ccc.nextAttackTarget = null;
+				foreach (Creature other in this.creatures) {
+					other.nextAttackTarget = null;
 				}
 				// <<< after one complete cycle
 			}
@@ -464,7 +464,7 @@ public class CreatureMgr : MonoBehaviour {
 					if (this.focusedTile == null && Physics.Raycast(ray, out hitInfo, 500, CardMgr.i.cardLayer)) {
 						// Each tile of a card mesh is made of two triangles, so tile index =
 						// triangle index / 2.
-						int rotatedTileIndex = (int)(hitInfo.triangleIndex / 2);
+						int rotatedTileIndex = hitInfo.triangleIndex / 2;
 						Card card = hitInfo.collider.GetComponent<Card>();
 						if (card != null && rotatedTileIndex < card.tiles.Length) {
 							this.focusedTile = card.tiles[rotatedTileIndex];
@@ -795,7 +795,7 @@ public class CreatureMgr : MonoBehaviour {
 					// A larger quad marks the farthest tile reachable this turn. That is the tile
 					// at maxLength, or the path end if the path is shorter.
 					if (k == maxLength || (this.currentPath.Length <= maxLength && k == this.currentPath.Length - 1)) {
-						tileHalfSize = CreatureMgr.pathTileHalfSize2;
+						tileHalfSize = CreatureMgr.pathLastTileHalfSize;
 					}
 					int idx = k * 4;
 					float x1 = t.worldPos.x + tileHalfSize;
@@ -885,34 +885,34 @@ public class CreatureMgr : MonoBehaviour {
 		Helpers.SetActive(go, true, true);
 		Helpers.SetLayer(go, LayerMask.NameToLayer("Creatures"));
 		
-		Creature i = go.AddComponent<Creature>();
-		i.name = c.name;
-		for (int j = 0; j < i.skills.Length; j++) {
-			i.skills[j] = c.skills.start[j];
+		Creature creature = go.AddComponent<Creature>();
+		creature.name = c.name;
+		for (int j = 0; j < creature.skills.Length; j++) {
+			creature.skills[j] = c.skills.start[j];
 		}
-		i.template = c;
+		creature.template = c;
 		
 		if (!this.reloading) {
-			i.saveData = GameSave.AddCreature(t.parentCard.position.x, t.parentCard.position.y, t.position.x + CardMgr.i.cardSize * t.position.y, n);
-			i.saveData.startLevel = level;
+			creature.saveData = GameSave.AddCreature(t.parentCard.position.x, t.parentCard.position.y, t.position.x + CardMgr.i.cardSize * t.position.y, n);
+			creature.saveData.startLevel = level;
 		}
 		
-		this.RegisterCreature(i, t);
+		this.RegisterCreature(creature, t);
 		
 		if (!this.reloading && level > 0) {
 			// The seed lies between 5 and 65535 and is kept in the save so that the level-ups can
 			// be reproduced on reload.
-			UnityEngine.Random.seed = i.saveData.randomSeed = UnityEngine.Random.Range(5, 65536);
-			i.AutomaticLevelUp(UnityEngine.Random.Range((level - 1) * 2, level * 2), this.reloading);
+			UnityEngine.Random.seed = creature.saveData.randomSeed = UnityEngine.Random.Range(5, 65536);
+			creature.AutomaticLevelUp(UnityEngine.Random.Range((level - 1) * 2, level * 2), this.reloading);
 			// create inventory
-			UnityEngine.Random.seed = i.saveData.randomSeed - 1;
+			UnityEngine.Random.seed = creature.saveData.randomSeed - 1;
 			// Returns -2 to 1, so the loop creates 0, 0, 1 or 2 items.
 			int items = UnityEngine.Random.Range(-2, 2);
 			for (;items >= 0; items--) {
-				ItemMgr.i.CreateRandomItem(i, level);
+				ItemMgr.i.CreateRandomItem(creature, level);
 			}
 		}
-		return i;
+		return creature;
 	}
 	
 	public Creature CreateRandomCreature(Tile t, int level) {
@@ -947,7 +947,7 @@ public class CreatureMgr : MonoBehaviour {
 		
 		if (c.inventory != null && c.inventory.items != null) {
 			for (int i = c.inventory.items.Count - 1; i >= 0; i--) {
-				Tile t = UnityEngine.Random.value < CreatureMgr.pathTileHalfSize ? c.parentTile.GetRandomFloorNeighbour(false) : c.parentTile;
+				Tile t = UnityEngine.Random.value < 0.2f ? c.parentTile.GetRandomFloorNeighbour(false) : c.parentTile;
 				ItemMgr.i.SetOnTile(c.inventory.items[i], t != null ? t : c.parentTile);
 			}
 		}
@@ -1047,7 +1047,7 @@ public class CreatureMgr : MonoBehaviour {
 				Helpers.SetActive(go, true, false);
 				go.transform.Translate(Vector3.forward * CardMgr.i.cardSize * 0.75f, Space.Self);
 				// things become bigger on larger maps
-				go.transform.localScale *= 1.0f + CreatureMgr.pathTileHalfSize * (CardMgr.i.cardSize - 5);
+				go.transform.localScale *= 1.0f + 0.2f * (CardMgr.i.cardSize - 5);
 				go.name = "Arrow " + i;
 				arrows[go.GetComponentInChildren<Collider>()] = i;
 				// <<< have to instantiate an arrow
