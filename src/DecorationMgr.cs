@@ -55,15 +55,15 @@ public class DecorationMgr : MonoBehaviour {
         string[] lines = decoDefs.Split(Helpers.linesSplitter, StringSplitOptions.RemoveEmptyEntries);
         int i = 0;
         int countDecorations = 0;
-        int isCount = 0;
+        int numDone = 0;
         while (true) {
             if (lines[i][0] == '#') { i++; continue; }
-            if (isCount == 0) {
+            if (numDone == 0) {
                 string[] parts = lines[i].Split(Helpers.spaceSplitter, StringSplitOptions.RemoveEmptyEntries);
                 countDecorations = int.Parse(parts[0]);
                 break;
             }
-            isCount++;
+            numDone++;
         }
 
         i++;
@@ -71,7 +71,7 @@ public class DecorationMgr : MonoBehaviour {
 
         for (int di = 0; di < countDecorations; di++) {
             DecorationTemplate dt = new DecorationTemplate();
-            int isProto = 0;
+            int numDone2 = 0;
 
             while (true) {
                 if (lines[i][0] == '#') {
@@ -79,7 +79,7 @@ public class DecorationMgr : MonoBehaviour {
                     continue;
                 }
                 string[] parts = lines[i].Split(Helpers.spaceSplitter, StringSplitOptions.RemoveEmptyEntries);
-                if (isProto == 0) {
+                if (numDone2 == 0) {
                     // The index points into decorationObjects, so it must be within that array.
                     dt.gameObject = decorationObjects[int.Parse(parts[0])];
                     dt.type = (DecorationType)int.Parse(parts[1]);
@@ -88,7 +88,7 @@ public class DecorationMgr : MonoBehaviour {
                     dt.name = lines[i].Split(Helpers.quoteSplitter, StringSplitOptions.RemoveEmptyEntries)[1];
                     break;
                 }
-                isProto++;
+                numDone2++;
             }
 
             decorationTemplates.Add(dt);

@@ -18,9 +18,9 @@ public class Effects {
         // Positive impact releases a cloud that poisons every creature c is aware of, by calling
         // this again with negated impact; negative impact poisons c itself.
         if(impact > 0){
-          GameObject newC = (GameObject)MonoBehaviour.Instantiate(CreatureMgr.i.poisonCloudEffect);
-          Helpers.SetActive(newC, true, false);
-          newC.transform.position = c.transform.position + new Vector3(0, 0.75f, 0);
+          GameObject cloud = (GameObject)MonoBehaviour.Instantiate(CreatureMgr.i.poisonCloudEffect);
+          Helpers.SetActive(cloud, true, false);
+          cloud.transform.position = c.transform.position + new Vector3(0, 0.75f, 0);
           List<Creature> enemies = c.Aware();
           foreach(Creature e in enemies) Magical(me, -impact, bonusMalus, e);
         }else if(impact < 0){

@@ -570,12 +570,12 @@ public class GUIMgr : MonoBehaviour
 			// Each topic gets its own menu slot, starting at rectButtonMenu[19]. Only four slots
 			// (19–22) exist, so more than four topics would index past the array. The break stops
 			// the loop after a topic is chosen.
-			foreach(KeyValuePair<string, HelpTopic> i in helpTopics)
+			foreach(KeyValuePair<string, HelpTopic> topic in helpTopics)
 			{
-				if(GUI.Button(rectButtonMenu[19 + button++], i.Key.ToUpper(), buttonStyle))
+				if(GUI.Button(rectButtonMenu[19 + button++], topic.Key.ToUpper(), buttonStyle))
 				{
-					currentHelpTopic = i.Value;
-					currentHelpText = i.Value.helpTexts[0];
+					currentHelpTopic = topic.Value;
+					currentHelpText = topic.Value.helpTexts[0];
 					currentHelpPage = 0;
 					break;
 				}
@@ -1194,10 +1194,10 @@ public class GUIMgr : MonoBehaviour
 	void LoadHelp()
 	{
 		string helpContent = isIPad ? helpTextForIPad.text : helpText.text;
-		string[] help = helpContent.Split(Helpers.linesSplitter, StringSplitOptions.RemoveEmptyEntries);
+		string[] helpLines = helpContent.Split(Helpers.linesSplitter, StringSplitOptions.RemoveEmptyEntries);
 		helpTopics = new Dictionary<string, HelpTopic>();
 		int helpSplitNum = 0;
-		string[] helpTopicsSplit = help[0].Split(Helpers.pipeSplitter);
+		string[] helpTopicsSplit = helpLines[0].Split(Helpers.pipeSplitter);
 		
 		foreach(string s in helpTopicsSplit)
 		{
@@ -1210,9 +1210,9 @@ public class GUIMgr : MonoBehaviour
 		// and screen 3.
 		helpSplitNum = 1;
 		int startScreenNumber = 0;
-		foreach(KeyValuePair<string, HelpTopic> i in helpTopics)
+		foreach(KeyValuePair<string, HelpTopic> topic in helpTopics)
 		{
-			string[] helpSubTopicsSplit = help[helpSplitNum].Split(Helpers.pipeSplitter);
+			string[] helpSubTopicsSplit = helpLines[helpSplitNum].Split(Helpers.pipeSplitter);
 			int count = helpSubTopicsSplit.Length;
 
 			helpSplitNum++;
@@ -1222,7 +1222,7 @@ public class GUIMgr : MonoBehaviour
 			{
 				HelpText ht = new HelpText();
 				ht.name = helpSubTopicsSplit[j];
-				ht.contents = new string[int.Parse(help[helpSplitNum++])];
+				ht.contents = new string[int.Parse(helpLines[helpSplitNum++])];
 				// The texts of one topic form a doubly linked chain, so the Prev/Next buttons can
 				// cross from one text into the next.
 				ht.prev = prev;
@@ -1233,19 +1233,19 @@ public class GUIMgr : MonoBehaviour
 				
 				for(int k = 0; k < ht.contents.Length; k++)
 				{
-					ht.contents[k] = help[helpSplitNum++];
+					ht.contents[k] = helpLines[helpSplitNum++];
 					Helpers.MakeLinesFine(ref ht.contents[k]);
 				}
-				i.Value.helpTexts.Add(ht);
+				topic.Value.helpTexts.Add(ht);
 				
 				if(prev != null)
 					prev.next = ht;
 				prev = ht;
 			}
 			
-			i.Value.numberOfPages = startPageNumber;
-			i.Value.startScreenNumber = startScreenNumber;
-			startScreenNumber += i.Value.numberOfPages;
+			topic.Value.numberOfPages = startPageNumber;
+			topic.Value.startScreenNumber = startScreenNumber;
+			startScreenNumber += topic.Value.numberOfPages;
 		}
 
 		currentHelpTopic = null;
@@ -1298,7 +1298,7 @@ public class GUIMgr : MonoBehaviour
 		int originalHeight = h;
 		w = (int)(w * guiFactor);
 		h = (int)(h * guiFactor);
-		int widthHeightDifference = originalWidth - w;
+		int widthDifference = originalWidth - w;
 		int heightDifference = originalHeight - h;
 		
 		GUIStyle fontSettingStyle = windowStyle;
@@ -1355,7 +1355,7 @@ public class GUIMgr : MonoBehaviour
 		barHeight = 0.04f - 0.01f * ((float)h / (float)768);
 
 		dialogWindow = new Rect(
-			widthHeightDifference/2 + relativeLeft, 
+			widthDifference/2 + relativeLeft, 
 			heightDifference/2 + relativeTop, 
 			w - relativeLeft*2, 
 			h - relativeTop*2);

@@ -224,13 +224,13 @@ public class ItemMgr : MonoBehaviour {
     i.saveData.inCreature = false;
   }
 
-  public Item PutInInventory(Item i, Inventory y){
-    if(i.parentInventory == y) return i;
+  public Item PutInInventory(Item i, Inventory inventory){
+    if(i.parentInventory == inventory) return i;
     if(i.parentInventory != null) i.parentInventory.RemoveItem(i);
     if(i.parentTile != null) i.parentTile.RemoveItem(i);
-    y.AddItem(i);
-    if(y.parentCreature != null){
-      i.saveData.UpdateTile(y.parentCreature.parentTile);
+    inventory.AddItem(i);
+    if(inventory.parentCreature != null){
+      i.saveData.UpdateTile(inventory.parentCreature.parentTile);
       i.saveData.inCreature = true;
     }
     // Items held in an inventory have no world object.
