@@ -185,7 +185,7 @@ public class Creature : MonoBehaviour {
 			// A percental h is a percent of max health (the MaxHealth skill). It is turned back into a
 			// percent after clamping, so the message shows the change that really happened, e.g.
 			// +50% with 20/40 health shows +50%, but at 30/40 it shows +25%.
-			h = Mathf.RoundToInt((float)h / 100f * (float)skills[(int)Skill.MaxHealth]);
+			h = Mathf.RoundToInt(h / 100f * skills[(int)Skill.MaxHealth]);
 		}
 
 		int before = saveData.health;
@@ -195,7 +195,7 @@ public class Creature : MonoBehaviour {
 		h = saveData.health - before;
 
 		if (percental) {
-			h = Mathf.RoundToInt((float)h * 100f / (float)skills[(int)Skill.MaxHealth]);
+			h = Mathf.RoundToInt(h * 100f / skills[(int)Skill.MaxHealth]);
 		}
 
 		ShortMessage msg = GameMgr.i.CreateShortMessage((h > 0 ? "+" : string.Empty) + h.ToString() + (percental ? "%" : string.Empty), parentTile.worldPos + Vector3.up, 1.5f);

@@ -1308,13 +1308,13 @@ public class GUIMgr : MonoBehaviour
 		// Font sizes scale with height against a 768-pixel reference. At h=1080 the small size is
 		// (int)(34*1.406)=47 and the big size is 63.
 		fontSettingStyle.fontSize = itemStyle.fontSize = infoStyle.fontSize = labelStyle.fontSize = 
-			buttonStyle.fontSize = GameMgr.i.fakeGUItext.fontSize = (int)(34*((float)h/(float)768));
+			buttonStyle.fontSize = GameMgr.i.fakeGUItext.fontSize = (int)(34*(h/768f));
 		
 		fontSettingStyle = importantStyle;
 		fontSettingStyle.font = messageStyle.font = helpStyle.font = dialogStyle.font = 
 			deathStyle.font = GameMgr.i.fakeGUImessage.font = PCBig;
 		fontSettingStyle.fontSize = messageStyle.fontSize = helpStyle.fontSize = dialogStyle.fontSize = 
-			deathStyle.fontSize = GameMgr.i.fakeGUImessage.fontSize = (int)(45*((float)h/(float)768));
+			deathStyle.fontSize = GameMgr.i.fakeGUImessage.fontSize = (int)(45*(h/768f));
 		
 		GameMgr.i.FakeGUI_TextResize();
 		
@@ -1350,9 +1350,9 @@ public class GUIMgr : MonoBehaviour
 
 		// The dialog is centred at a width of 970 px scaled by h/768. At 1024x768 the side margin
 		// is (1024-970)/2 = 27.
-		relativeLeft = (w - 970f * ((float)h / (float)768)) * 0.5f; 
-		relativeTop = 1024f * ((float)h / (float)768) * 0.08f;
-		barHeight = 0.04f - 0.01f * ((float)h / (float)768);
+		relativeLeft = (w - 970f * (h / 768f)) * 0.5f; 
+		relativeTop = 1024f * (h / 768f) * 0.08f;
+		barHeight = 0.04f - 0.01f * (h / 768f);
 
 		dialogWindow = new Rect(
 			widthDifference/2 + relativeLeft, 
@@ -1365,7 +1365,7 @@ public class GUIMgr : MonoBehaviour
 		float inventoryWindowSmallTop = dialogWindowHeight * 0.19f;
 		float inventoryWindowSmallSidesSpacing = dialogWindowWidth * 0.03f;
 		float inventoryWindowBottomHeight = dialogWindowHeight * 0.18f;
-		float rectPitmanFinalFullScaling = (float)w / (float)960;
+		float rectPitmanFinalFullScaling = w / 960f;
 		
 		rectPitmanDead = new Rect(
 			(dialogWindowWidth - deadPitman.width * rectPitmanFinalFullScaling) * 0.5f, 
@@ -1375,7 +1375,7 @@ public class GUIMgr : MonoBehaviour
 			
 		// Keeps the intro picture's aspect ratio at 75% of the dialog height, aligned to the right
 		// edge.
-		float ratio = (float)startPitman.width / (float)startPitman.height;
+		float ratio = (float)startPitman.width / startPitman.height;
 		rectPitmanStart = new Rect(0, inventoryWindowSmallSidesSpacing*0.5f, dialogWindowHeight * 0.75f*ratio, dialogWindowHeight * 0.75f);
 		rectPitmanStart.x = dialogWindowWidth - rectPitmanStart.width - inventoryWindowSmallSidesSpacing*1.0f;
 		rectPitmanStartText = new Rect(inventoryWindowSmallSidesSpacing*2.0f, inventoryWindowSmallSidesSpacing*1.25f, 
@@ -1383,7 +1383,7 @@ public class GUIMgr : MonoBehaviour
 			
 		if((int)GameMgr.i.version == 0)
 		{ 
-			ratio = (float)finalPitman[0].width / (float)finalPitman[0].height;
+			ratio = (float)finalPitman[0].width / finalPitman[0].height;
 			rectPitmanFinal[0] = new Rect(inventoryWindowSmallSidesSpacing*0.25f, 0, (w - inventoryWindowSmallSidesSpacing*0.50f) / 3f, 0);
 			rectPitmanFinal[0].height = rectPitmanFinal[0].width / ratio;
 			rectPitmanFinal[0].y = dialogWindow.y - inventoryWindowSmallSidesSpacing;
@@ -1398,8 +1398,8 @@ public class GUIMgr : MonoBehaviour
 			{
 				// The picture is enlarged beyond the screen in proportion to how much larger it is
 				// than a 960x640 frame, so its edges are cropped evenly.
-				float sizeDiffX = (float)w*0.5f*(((float)finalPitman[0].width-960f)/960f);
-				float sizeDiffY = (float)h*0.5f*(((float)finalPitman[0].height-640f)/640f);
+				float sizeDiffX = w*0.5f*((finalPitman[0].width-960f)/960f);
+				float sizeDiffY = h*0.5f*((finalPitman[0].height-640f)/640f);
 				rectPitmanFinal[0] = new Rect(-sizeDiffX, -sizeDiffY, w + 2f*sizeDiffX, h + 2f*sizeDiffY);
 			}
 		}
@@ -1481,7 +1481,7 @@ public class GUIMgr : MonoBehaviour
 		rectHelpScreen = new Rect(inventoryWindowSmallSidesSpacing*0.95f, inventoryWindowSmallTop, 1, (dialogWindowHeight * 0.7f - inventoryWindowSmallSidesSpacing * 3) * 0.95f);
 		// The help picture width follows the aspect ratio of the first screenshot, so all
 		// screenshots are fitted to that shape.
-		rectHelpScreen.width = (float)helpScreenshots[0].width / (float)helpScreenshots[0].height * rectHelpScreen.height;
+		rectHelpScreen.width = (float)helpScreenshots[0].width / helpScreenshots[0].height * rectHelpScreen.height;
 		rectHelpText = new Rect(rectHelpScreen.xMax + inventoryWindowSmallSidesSpacing * 0.8f, rectHelpScreen.y, dialogWindowWidth-rectHelpScreen.xMax - inventoryWindowSmallSidesSpacing * 1.95f, rectHelpScreen.height);
 		rectHelp2Screen = new Rect(rectHelpScreen.x-3, rectHelpScreen.y-3, rectHelpScreen.width+6, rectHelpScreen.height+6);
 		

@@ -299,9 +299,9 @@ public class GameMgr : MonoBehaviour
 		fakeGUImanaBar.transform.parent = fakeGUI;
 
 		// the buttons
-		fakeGUIbuttonCameraFocus.localScale = new Vector3(fakeGUIbuttonCameraFocus.localScale.x, fakeGUIbuttonCameraFocus.localScale.x * ((float)Screen.width/(float)Screen.height), 0f);
-		fakeGUIbuttonCameraMove.localScale = new Vector3(fakeGUIbuttonCameraMove.localScale.x, fakeGUIbuttonCameraMove.localScale.x * ((float)Screen.width/(float)Screen.height), 0f);
-		fakeGUIbuttonCameraRotate.localScale = new Vector3(fakeGUIbuttonCameraRotate.localScale.x, fakeGUIbuttonCameraRotate.localScale.x * ((float)Screen.width/(float)Screen.height), 0f);
+		fakeGUIbuttonCameraFocus.localScale = new Vector3(fakeGUIbuttonCameraFocus.localScale.x, fakeGUIbuttonCameraFocus.localScale.x * ((float)Screen.width/Screen.height), 0f);
+		fakeGUIbuttonCameraMove.localScale = new Vector3(fakeGUIbuttonCameraMove.localScale.x, fakeGUIbuttonCameraMove.localScale.x * ((float)Screen.width/Screen.height), 0f);
+		fakeGUIbuttonCameraRotate.localScale = new Vector3(fakeGUIbuttonCameraRotate.localScale.x, fakeGUIbuttonCameraRotate.localScale.x * ((float)Screen.width/Screen.height), 0f);
 
 		// ipad - scale buttons
 		if(GUIMgr.i.isIPad) {
@@ -802,7 +802,7 @@ public class GameMgr : MonoBehaviour
 				if (t.phase == TouchPhase.Began) {
 					// The third value is y divided by screen width, so vertical drag uses the same
 					// units as horizontal drag for the move stick.
-					float[] pos = new float[] { t.position.x / Screen.width, t.position.y / Screen.height, t.position.y / ((float)Screen.width) };
+					float[] pos = new float[] { t.position.x / Screen.width, t.position.y / Screen.height, t.position.y / Screen.width };
 					// Off iPad the stick also takes touches anywhere below-left of its top-right
 					// corner. On iPad only the band left of it, at its height, counts.
 					if( (!GUIMgr.i.isIPad && FakeGUI_MouseTestBottomLeft(fakeGUIbuttonCameraMove, pos)) || FakeGUI_MouseTestLeft(fakeGUIbuttonCameraMove, pos) ) {
@@ -867,7 +867,7 @@ public class GameMgr : MonoBehaviour
 			for (int i = 0; i < Input.touchCount; i++) {
 				Touch t = Input.GetTouch(i);
 				if (t.phase == TouchPhase.Began) {
-					float[] pos = new float[] { t.position.x / Screen.width, t.position.y / Screen.height, t.position.y / ((float)Screen.width) };
+					float[] pos = new float[] { t.position.x / Screen.width, t.position.y / Screen.height, t.position.y / Screen.width };
 					if( (!GUIMgr.i.isIPad && FakeGUI_MouseTestBottomRight(fakeGUIbuttonCameraRotate, pos)) || FakeGUI_MouseTestRight(fakeGUIbuttonCameraRotate, pos) ) {
 						cameraRotateStartPos = pos;
 						mouseOverGUI[t.fingerId] = true;
@@ -1010,7 +1010,7 @@ public class GameMgr : MonoBehaviour
 			for (int i = 0; i < Input.touchCount; i++) {
 				Touch t = Input.GetTouch(i);
 
-				float[] pos = new float[] { t.position.x / Screen.width, t.position.y / Screen.height, t.position.y / ((float)Screen.width) };
+				float[] pos = new float[] { t.position.x / Screen.width, t.position.y / Screen.height, t.position.y / Screen.width };
 				
 				if(t.phase == TouchPhase.Began && FakeGUI_MouseTest(fakeGUIbuttonCameraFocus, pos)) {
 					mouseOverGUI[t.fingerId] = true;
