@@ -613,9 +613,7 @@ public class CardMgr : MonoBehaviour
 	public Card CreateRandomCard(int x, int y, int rot)
 	{
 		int index = Random.Range(0,cardTemplates.Count);
-		Card card = CreateCard(index,x,y,rot);
-		
-		return card;
+		return CreateCard(index,x,y,rot);
 	}
 	
 	// this removes the card from our dungeon

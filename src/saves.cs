@@ -30,10 +30,10 @@ public class GameSaveData {
   public string CreateText() {
     // The current creature index is captured at save time rather than kept in sync during play.
     creatureIndex = CreatureMgr.i.GetCurrentIndex();
-    // Format: a version tag of 8400 + VERSION written as a literal, then space-separated fields,
+    // Format: a version tag of 8400 + VERSION, then space-separated fields,
     // each list preceded by its count. ReadText must consume fields in exactly this order. Camera
     // floats are stored as integer hundredths, so 1.237 is written as 123 and read back as 1.23.
-    string s = "8409 " + dungeonLevel + " " + dungeonCards + " " + levelUp + " " + (int)(cameraRotation * 100f) + " " + (int)(cameraZoomFactor * 100f) + " " + (cameraIsLocked ? "1 " : "0 ") + foodTableCard + " " + storyContentLeft.Count + " ";
+    string s = (8400 + VERSION) + " " + dungeonLevel + " " + dungeonCards + " " + levelUp + " " + (int)(cameraRotation * 100f) + " " + (int)(cameraZoomFactor * 100f) + " " + (cameraIsLocked ? "1 " : "0 ") + foodTableCard + " " + storyContentLeft.Count + " ";
     foreach(int i in storyContentLeft) s += i + " ";
     s += cards.Count + " ";
     foreach(GameSaveDataCard c in cards) s += c.CreateText();
@@ -62,9 +62,9 @@ public class GameSaveData {
     // version-9-only fields are skipped: foodTableCard here and the item condition in
     // GameSaveDataItem.ReadText.
     version = int.Parse(parts[i++]) - 8400;
-    if(version <9) {
+    if(version < VERSION) {
       Debug.LogWarning("old version of save file, beware!");
-    } else if(version > 9) {
+    } else if(version > VERSION) {
       Debug.LogError("too new version of save file!");
       return false;
     }
@@ -255,8 +255,7 @@ public class GameSaveDataCard {
   }
 
   public string CreateText() {
-    string s = "" + x + " " + y + " " + index + " " + rotation + " ";
-    return s;
+    return "" + x + " " + y + " " + index + " " + rotation + " ";
   }
 
   public GameSaveDataCard ReadText(ref string[] parts, ref int i) {
@@ -284,8 +283,7 @@ public class GameSaveDataDecoration {
   }
 
   public string CreateText() {
-    string s = "" + cardX + " " + cardY + " " + tile + " " + index + " ";
-    return s;
+    return "" + cardX + " " + cardY + " " + tile + " " + index + " ";
   }
 
   public GameSaveDataDecoration ReadText(ref string[] parts, ref int i) {
@@ -750,12 +748,10 @@ class Helpers {
                     break;
             }
         }
-
-        static Dictionary<string, int> localized_int_indexes;
     }
 }
 
-public class ItemTemplate : System.Object {
+public class ItemTemplate {
     public string name;
     public ItemType type;
     public WeaponType weaponType = WeaponType.Count;
@@ -766,4 +762,4 @@ public class ItemTemplate : System.Object {
     public int bonusMalus;
     public int startCondition = -1;
     public bool isDistanceWeapon = false;
-};
+}
