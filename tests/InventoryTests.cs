@@ -1,7 +1,7 @@
 using System.Linq;
 using Xunit;
 
-/// <summary>Jobs 12, 13 and 14: the inventory, the items and the decorations, through the host.</summary>
+/// <summary>The inventory, the items and the decorations, through the host.</summary>
 public class InventoryTests
 {
 	/// <summary>What each "screen" or "map" printed, in order.</summary>

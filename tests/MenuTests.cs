@@ -4,7 +4,7 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using Xunit;
 
-/// <summary>Jobs 15 to 22: menus, saves, options, help, credits, free versions, camera and messages, through the host.</summary>
+/// <summary>Menus, saves, options, help, credits, free versions, camera and messages, through the host.</summary>
 public class MenuTests
 {
 	// Seed 2: three cards explored, a chest used, two goblins next to the hero on tile 5 7.

@@ -2,7 +2,7 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using Xunit;
 
-/// <summary>Jobs 3 to 11: walk, explore, creature turns, melee, ranged, level up, death, wait and talk, through the host.</summary>
+/// <summary>Walk, explore, creature turns, melee, ranged, level up, death, wait and talk, through the host.</summary>
 public class PlayTests
 {
 	/// <summary>A new game with the seed, then the commands.</summary>

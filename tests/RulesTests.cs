@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Issue 2: the rules that need no scene, through the game's own classes.</summary>
+/// <summary>The rules that need no scene, through the game's own classes.</summary>
 public class RulesTests
 {
 	static GameSaveData FullData()

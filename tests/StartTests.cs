@@ -3,7 +3,7 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using Xunit;
 
-/// <summary>Jobs 1, 2 and 23: the start, a new game and the animations, through the host.</summary>
+/// <summary>The start, a new game and the animations, through the host.</summary>
 public class StartTests
 {
 	[Fact]
