@@ -683,23 +683,23 @@ public class GUIMgr : MonoBehaviour
 		GUI.Label(dialogWindow, "Level Up!", helpStyle);
         GUI.BeginGroup(dialogWindow);
 
-		if(GUI.Toggle(levelUpButtons[0], levelUpChosenMain == 0, 
+		if(GUI.Toggle(levelUpButtons[0], levelUpChosenMain == (int)Skill.Str, 
 			GetLevelUpDescriptionMain("Strength", Skill.Str), buttonStyle) 
-				&& levelUpChosenMain != 0)
+				&& levelUpChosenMain != (int)Skill.Str)
 		{
-			levelUpChosenMain = 0;
+			levelUpChosenMain = (int)Skill.Str;
 		}
-		if(GUI.Toggle(levelUpButtons[1], levelUpChosenMain == 1, 
+		if(GUI.Toggle(levelUpButtons[1], levelUpChosenMain == (int)Skill.Dex, 
 			GetLevelUpDescriptionMain("Dexterity", Skill.Dex), buttonStyle) 
-				&& levelUpChosenMain != 1)
+				&& levelUpChosenMain != (int)Skill.Dex)
 		{
-			levelUpChosenMain = 1;
+			levelUpChosenMain = (int)Skill.Dex;
 		}
-		if(GUI.Toggle(levelUpButtons[2], levelUpChosenMain == 2, 
+		if(GUI.Toggle(levelUpButtons[2], levelUpChosenMain == (int)Skill.Int, 
 			GetLevelUpDescriptionMain("Intelligence", Skill.Int), buttonStyle) 
-				&& levelUpChosenMain != 2)
+				&& levelUpChosenMain != (int)Skill.Int)
 		{
-			levelUpChosenMain = 2;
+			levelUpChosenMain = (int)Skill.Int;
 		}
 
 		// The "-" button appears only for a skill that already has points in it, so the amount
